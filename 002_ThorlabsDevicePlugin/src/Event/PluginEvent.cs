@@ -1,0 +1,22 @@
+using Prism.Events;
+using Thorlabs.Device.Shared.Common;
+using Thorlabs.PluginInterfaces.RoutedCommands;
+
+namespace Thorlabs.Device.Plugin.Event
+{
+    public class ConnectDeviceEvent : PubSubEvent<DeviceDetail>
+    {
+    }
+
+    public class LoadProfileEvent : PubSubEvent<string>
+    {
+    }
+
+    public class SaveProfileEvent : PubSubEvent<string>
+    {
+    }
+
+    public class UpdateStatusEvent : PubSubEvent<string>
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using Thorlabs.Device.Shared.Localization;
+
+namespace Thorlabs.Device.Plugin.Localization
+{
+    public class PluginLocalizationService : LocalizationServiceTemplate<PluginLocalziationKey>
+    {
+        private static PluginLocalizationService instance;
+
+        private PluginLocalizationService()
+        {
+        }
+
+        static PluginLocalizationService()
+        {
+            instance = new PluginLocalizationService();
+            PluginLocalizationShell.ResiterService(instance);
+        }
+
+        public static PluginLocalizationService GetInstance()
+        {
+            return instance;
+        }
+    }
+
+    public class PluginLocalizationShell : LocalizationClassTemplate<PluginLocalziationKey>
+    {
+        public static void ResiterService(ILocalizationService service)
+        {
+            serviceInstance = service;
+        }
+    }
+}

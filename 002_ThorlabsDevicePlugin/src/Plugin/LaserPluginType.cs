@@ -1,0 +1,7 @@
+namespace Thorlabs.Device.Plugin.Plugin
+{
+    public enum LaserPluginType
+    {
+        YFI_HP, OPA
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Thorlabs.PluginInterfaces;
+using Thorlabs.Device.Shared.Common;
+using Thorlabs.Device.Plugin.Model;
+using Thorlabs.Device.Shared.Interfaces;
+
+namespace Thorlabs.Device.Plugin.Plugin
+{
+    public class OPAPluginEntry : PluginEntry, IPluginEntry
+    {
+        private YFiDataService dataService = null;
+
+        public OPAPluginEntry()
+        {
+            if(dataService == null)
+                dataService = new YFiDataService();
+        }
+
+        public override DevicePlugin CreatePlugin()
+        {     
+            return new OPADevicePlugin(false, dataService);
+        }
+
+        public DevicePlugin CreatePluginStandlone()
+        {
+            return new OPADevicePlugin(true, dataService);
+        }
+
+        public override int GetAvailableDevices(out string devices)
+        {
+            DeviceInfo[] availableDevices = GetAvailableDevices();
+            devices = String.Join(",", availableDevices.Select(d => d.SerialNumber));
+
+            return availableDevices.Length;
+        }
+
+        public DeviceInfo[] GetAvailableDevices()
+        {
+            List<DeviceInfo> availableDevices = new List<DeviceInfo>();
+            var xmlResult = "";
+            int result = 0;
+
+            dataService = new YFiDataService();
+
+            result = dataService.List(ref xmlResult);
+
+            if(result > 0)
+            {
+                var subArray = xmlResult.TrimEnd('\0').Split(',');
+                var resultLists = subArray.Where(entry => !entry.StartsWith("\0")).ToList();
+
+                if (resultLists.Count > 1)
+                {
+                    for (int i = 0; i < resultLists.Count - 1; i = i + 2)
+                    {
+                        var currentProductString = resultLists[i + 1];
+
+                        var service = currentProductString.Split('&');
+                        if (!service[2].Contains("FSLOPAX1"))
+                        {
+                            continue;
+                        }
+
+                        availableDevices.Add(new DeviceInfo
+                        {
+                            SerialNumber = resultLists[i],
+                            Product = service[2],
+                            Manufactory = service[3],
+                            Port = service[4],
+                            FWVersion = service[5].Split('\n')[0],
+                            CreatePlugin = CreatePluginStandlone
+                        });
+                    }
+                }
+            }
+
+            return availableDevices.ToArray();
+        }
+    }
+
+}

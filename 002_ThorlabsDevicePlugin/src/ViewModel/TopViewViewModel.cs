@@ -1,0 +1,28 @@
+namespace Thorlabs.Device.Plugin.ViewModel
+{
+   using System.Collections.Concurrent;
+
+   using Microsoft.Practices.ServiceLocation;
+
+   using Prism.Events;
+   using Prism.Mvvm;
+
+   using Thorlabs.Device.Plugin.Event;
+   using Thorlabs.Device.Plugin.Helpers;
+   using Thorlabs.Device.Plugin.Localization;
+   using Thorlabs.Device.Plugin.Model;
+   using Thorlabs.Device.Shared.Common;
+   using Thorlabs.Device.Shared.Helpers;
+
+   using Thorlabs.Device.Shared.PollingService;
+
+   using Telerik.Windows.Controls.Input;
+
+   public class TopViewViewModel : BindableBase
+   {
+      public TopViewViewModel()
+      {
+            
+      }
+   }
+}

@@ -1,0 +1,4 @@
+namespace calranix
+{
+    public enum ButtonState { ON, OFF, IND };
+}

@@ -1,0 +1,4 @@
+namespace calranix
+{
+    public enum Interlock { LOCKED, UNLOCKED };
+}

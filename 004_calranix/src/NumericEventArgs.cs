@@ -1,0 +1,6 @@
+using System;
+
+namespace calranix
+{
+    public delegate void NumericChangedEventHandler(Object sender, NumericEventArgs e);
+}
