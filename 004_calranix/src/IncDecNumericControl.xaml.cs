@@ -36,6 +36,7 @@ namespace calranix
         public IncDecNumericControl()
         {
             InitializeComponent();
+            base.text_ = text_;
             Numeric_Data_ = 0.0;
         }
 

@@ -37,6 +37,7 @@ namespace calranix
         public IntNumericControl()
         {
             InitializeComponent();
+            base.text_ = text_;
             Numeric_Data_ = 0.0;
 
         }

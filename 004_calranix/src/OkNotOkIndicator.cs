@@ -43,8 +43,6 @@ namespace calranix
 
 		public string Text_
 		{
-			// Derived from Value_, not from the label: returns "Not OK" where the label shows "Not
-			// Ok".
 			get
 			{
 				bool value_ = this.Value_;
@@ -69,7 +67,7 @@ namespace calranix
 				}
 				else
 				{
-					this.value_label_.Content = "Not Ok";
+					this.value_label_.Content = "Not OK";
 					this.value_label_.Background = new SolidColorBrush(Colors.Red);
 				}
 			}

@@ -19,7 +19,7 @@ namespace calranix
         private static void OnStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var ctl = d as PowerButton;
-            ctl.SetValue(StateProperty, e.NewValue);
+            ctl.State_ = (ButtonState)e.NewValue;
         }
 
         public static bool ValidateButtonState(object value)

@@ -21,8 +21,6 @@ namespace calranix
 			}
 			set
 			{
-				// Stored first, so a failing resource lookup leaves the flag updated but the old
-				// icon shown.
 				this.state_ = value;
 				bool flag = value;
 				if (flag)
