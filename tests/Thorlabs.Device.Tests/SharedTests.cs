@@ -62,6 +62,7 @@ namespace Thorlabs.Device.Tests
                 };
                 service.PollingExecuteFailedEvent += (s, e) => { lock (messages) messages.Add(e.Message); };
                 service.Start();
+                Assert.True(WaitFor(() => messages.Count >= 1));
                 Thread.Sleep(200);
                 service.Stop();
                 if (stopOnFailure)

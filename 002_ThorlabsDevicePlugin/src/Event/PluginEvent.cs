@@ -1,6 +1,5 @@
 using Prism.Events;
 using Thorlabs.Device.Shared.Common;
-using Thorlabs.PluginInterfaces.RoutedCommands;
 
 namespace Thorlabs.Device.Plugin.Event
 {

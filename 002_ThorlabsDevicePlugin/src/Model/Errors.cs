@@ -24,7 +24,7 @@ namespace Thorlabs.Device.Plugin.Model
             error_dict_[ErrorLUT.UPDATE_POH_ERR] = "Error updating power on hours";
             error_dict_[ErrorLUT.VCP_ADDR_INVALID] = "Virtual COM Port address invalid";
             error_dict_[ErrorLUT.VCP_CANNOT_OPEN] = "Virtual COM port cannot open";
-            error_dict_[ErrorLUT.VCP_ADDR_INVALID] = "Virtual COM port baud rate invalid";
+            error_dict_[ErrorLUT.VCP_INVALID_BAUD] = "Virtual COM port baud rate invalid";
             error_dict_[ErrorLUT.VCP_INVALID_STOP_BITS] = "Virtual COM port stop bits invalid";
             error_dict_[ErrorLUT.VCP_ERR_CONFIGURE] = "Virtual COM port configuration error";
             error_dict_[ErrorLUT.VCP_ERR_WRITE] = "Virtual COM port write error";
@@ -130,7 +130,7 @@ namespace Thorlabs.Device.Plugin.Model
             error_dict_[ErrorLUT.SRV_SPECTRUM_ERR] = "Server spectrum error";
             error_dict_[ErrorLUT.SRV_ALREADY_INIT] = "Server already intialized";
             error_dict_[ErrorLUT.SRV_SETTINGS_LOAD_ERR] = "Server load settings error";
-            error_dict_[ErrorLUT.SRV_SETTINGS_LOAD_ERR] = "Server save settings error";
+            error_dict_[ErrorLUT.SRV_SETTINGS_SAVE_ERR] = "Server save settings error";
             error_dict_[ErrorLUT.SRV_REPRATE_ERR] = "Server set reprate error";
             error_dict_[ErrorLUT.SRV_INVALID_LOGFILE] = "Invalid logfile requested";
             error_dict_[ErrorLUT.SRV_INI_CORRUPTED] = "Configuration file corrupted";

@@ -2,7 +2,6 @@ using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Prism;
 
 namespace Thorlabs.Device.Plugin.Model
 {

@@ -177,7 +177,7 @@ namespace Thorlabs.Device.Plugin.Model
         }//SetTime
 
         [ExportAction]
-        public string GetLogFile(string date_str)
+        public string GetLogFile([Parameter] string date_str)
         {
             sentQueue.Enqueue("GET_LOG_FILE,RC:", GetLogFileCallback, 10000);
             YFiHPDeviceCommandProvider.SendCommand("GET_LOG_FILE,DATE:" + date_str, sendStream);
@@ -284,7 +284,7 @@ namespace Thorlabs.Device.Plugin.Model
         }
 
         [ExportAction]
-        public void SetSettingsString(string settings)
+        public void SetSettingsString([Parameter] string settings)
         {
             sentQueue.Enqueue("SAVE_SETTINGS,RC:", SetSettingsCallback, 10000);
             YFiHPDeviceCommandProvider.SendCommand(settings, sendStream);
@@ -598,7 +598,7 @@ namespace Thorlabs.Device.Plugin.Model
             string resp;
 
             look_list.Add("127.0.0.1");
-            look_list.Add("172.16.1.1");
+            look_list.Add(Properties.Settings.Default.NetworkAddress);
             foreach (var item in look_list)
             {
                 try

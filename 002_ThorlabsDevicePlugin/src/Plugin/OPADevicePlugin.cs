@@ -1,6 +1,5 @@
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
-using Thorlabs.Device.Plugin.Helpers;
 using Thorlabs.Device.Shared;
 using Thorlabs.Device.Shared.Common;
 using Thorlabs.PluginInterfaces;

@@ -49,7 +49,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             if(result > 0)
             {
                 var subArray = xmlResult.TrimEnd('\0').Split(',');
-                var resultLists = subArray.Where(entry => !entry.StartsWith("\0")).ToList();
+                var resultLists = subArray.Where(entry => !entry.StartsWith("\0", StringComparison.Ordinal)).ToList();
 
                 if (resultLists.Count > 1)
                 {

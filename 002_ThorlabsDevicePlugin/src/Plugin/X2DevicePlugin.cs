@@ -2,7 +2,6 @@ using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using System.Windows;
 using Thorlabs.Device.Plugin.EventHandler;
-using Thorlabs.Device.Plugin.Helpers;
 using Thorlabs.Device.Plugin.Plugin;
 using Thorlabs.Device.Plugin.ViewModel;
 using Thorlabs.Device.Shared.Interfaces;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Thorlabs.Device.Plugin.Helpers;
 using Thorlabs.Device.Plugin.Plugin;
 using Thorlabs.Device.Shared.Common;
 using Thorlabs.Device.Shared.Interfaces;
@@ -51,7 +50,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             if (len > 0)
             {
                 var resArr = result.TrimEnd('\0').Split(',');
-                var resArr2 = resArr.Where(results => !results.StartsWith("\0"));
+                var resArr2 = resArr.Where(results => !results.StartsWith("\0", StringComparison.Ordinal));
                 var filteredResult = resArr2.ToList();
                 if (filteredResult.Count > 1)
                 {

@@ -349,8 +349,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 XMax = (int)YFiHPModelDevice.OscSpectrumData.Last().X;
                 XMin = (int)YFiHPModelDevice.OscSpectrumData.First().X;
-                XMaxString = XMax.ToString();
-                XMinString = XMin.ToString();
+                OnPropertyChanged("XMaxString");
+                OnPropertyChanged("XMinString");
             }
             else
             {

@@ -14,12 +14,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using Thorlabs.Device.Plugin.Event;
 using Thorlabs.Device.Plugin.EventHandler;
-using Thorlabs.Device.Plugin.Helpers;
 using Thorlabs.Device.Plugin.Localization;
 using Thorlabs.Device.Plugin.Model;
 using Thorlabs.Device.Plugin.Plugin;
 using Thorlabs.Device.Shared;
-using Thorlabs.Device.Shared.Model;
 using Thorlabs.Device.Shared.PollingService;
 using Thorlabs.PluginInterfaces;
 using calranix;
@@ -339,7 +337,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
       private void BroadcastDeviceDisconnectedMessage()
       {
-         if (YFiHPDevicePlugin.IsStandAlone)
+         if (OPADevicePlugin.IsStandAlone)
             eventAggregator.GetEvent<ConnectDeviceEvent>().Publish(null);
          else
          {

@@ -8,15 +8,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
    using Prism.Mvvm;
 
    using Thorlabs.Device.Plugin.Event;
-   using Thorlabs.Device.Plugin.Helpers;
    using Thorlabs.Device.Plugin.Localization;
    using Thorlabs.Device.Plugin.Model;
    using Thorlabs.Device.Shared.Common;
-   using Thorlabs.Device.Shared.Helpers;
 
    using Thorlabs.Device.Shared.PollingService;
 
-   using Telerik.Windows.Controls.Input;
 
    public class TopViewViewModel : BindableBase
    {

@@ -431,7 +431,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 		#region Private Methods
 		private void BroadcastDeviceDisconnectedMessage()
 		{
-			if (YFiHPDevicePlugin.IsStandAlone)
+			if (X2DevicePlugin.IsStandAlone)
 			{
 				// Not loaded from the host viewer - set stand alone
 				eventAggregator.GetEvent<ConnectDeviceEvent>().Publish(null);
@@ -478,8 +478,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 XMax = (int)yfiHPDeviceModel.OscSpectrumData.Last().X;
                 XMin = (int)yfiHPDeviceModel.OscSpectrumData[0].X;
-                XMaxString = XMax.ToString();
-                XMinString = XMin.ToString();
+                OnPropertyChanged(nameof(XMaxString));
+                OnPropertyChanged(nameof(XMinString));
             }
             else
             {
