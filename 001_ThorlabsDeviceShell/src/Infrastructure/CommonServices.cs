@@ -216,6 +216,8 @@ namespace Thorlabs.Device.Shell.Infrastructure
             }
             catch (Exception e)
             {
+                if (detail != null)
+                    detail.IsConnected = false;
                 MessageBox.Show(e.ToString());
             }
         }

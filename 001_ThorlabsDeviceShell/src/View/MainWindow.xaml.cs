@@ -27,6 +27,7 @@ namespace Thorlabs.Device.Shell.View
             InitializeComponent();
 
             eventAggregator.GetEvent<ConnectDeviceEvent>().Subscribe(OnDeviceConnected);
+            eventAggregator.GetEvent<UpdateStatusEvent>().Subscribe(status => Dispatcher.Invoke(() => StatusText.Text = status));
 
             Header = ThorlabsProduct.ProductShortDisplayName;
             PreviewClosed += Window_Closing;
@@ -213,6 +214,8 @@ namespace Thorlabs.Device.Shell.View
                                                         MessageBoxButton.YesNoCancel);
             if (result != MessageBoxResult.Yes)
                 e.Cancel = true;
+            else
+                ((ViewModel.MainWindowViewModel)DataContext).ClosingCommand.Execute(null);
         }
 
     }

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Navigation;
 using Prism.Commands;
-using Prism.Regions;
 using Telerik.Windows.Controls;
 using Thorlabs.Device.Shell.ViewModel;
 

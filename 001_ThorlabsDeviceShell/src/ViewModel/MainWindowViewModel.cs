@@ -5,6 +5,8 @@
  * button's label and what Connect and Closing do next. All device calls go through the shared
  * CommonServices instance.
  */
+using Microsoft.Practices.ServiceLocation;
+using Prism.Events;
 using Prism.Mvvm;
 using System;
 using System.Windows;
@@ -15,7 +17,7 @@ using Thorlabs.Device.Shell.Localization;
 using Thorlabs.Device.Shell.Infrastructure;
 using Thorlabs.Device.Shell.View;
 using Thorlabs.Device.Shared;
-using Thorlabs.Device.Plugin.Control;
+using Thorlabs.Device.Plugin.Event;
 
 namespace Thorlabs.Device.Shell.ViewModel
 {
@@ -84,6 +86,8 @@ namespace Thorlabs.Device.Shell.ViewModel
             SupportCommand = new Prism.Commands.DelegateCommand(SupportCommandExecute);
             HelpCommand = new Prism.Commands.DelegateCommand(HelpCommandExecute);
             ClosingCommand = new Prism.Commands.DelegateCommand(ClosingCommandExecute);
+            // A laser that drops out is published as no device: the button goes back to Connect.
+            ServiceLocator.Current.GetInstance<EventAggregator>().GetEvent<ConnectDeviceEvent>().Subscribe(device => { if (device == null) IsConnected = false; });
         }
 
         /// <summary>
@@ -123,7 +127,7 @@ namespace Thorlabs.Device.Shell.ViewModel
                         serialNumber = ((SelectSingleDeviceWindow)window).SerialNumber;
                         commonServices.ConnectDevice(serialNumber);
 
-                        IsConnected = true;
+                        IsConnected = commonServices.GetDeviceDetail(serialNumber).IsConnected;
                     }
                     // This is cleared whatever the dialog returned, so the busy state never
                     // outlives the dialog.
