@@ -87,7 +87,10 @@ namespace Thorlabs.Device.Shared.PollingService {
             }
             pollingEvent = new ManualResetEventSlim(true);
             pollingTaskCancellationTokenSource = new CancellationTokenSource();
-            pollingTask = Task.Run(OnPolling, pollingTaskCancellationTokenSource.Token);
+            // Assigned before the loop runs, so a first cycle that fails and cleans up is not
+            // followed by a stale task that Stop would then try to cancel.
+            pollingTask = new Task(OnPolling, pollingTaskCancellationTokenSource.Token);
+            pollingTask.Start();
         }
 
         /// <inheritdoc cref="IPollingService.Pause" />
