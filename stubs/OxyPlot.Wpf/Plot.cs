@@ -83,9 +83,6 @@ namespace OxyPlot.Wpf
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
             nameof(Title), typeof(string), typeof(LineSeries), new PropertyMetadata(null, Redraw));
 
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
-            nameof(Color), typeof(Color), typeof(LineSeries), new PropertyMetadata(Colors.Transparent, Redraw));
-
         public IEnumerable ItemsSource
         {
             get => (IEnumerable)GetValue(ItemsSourceProperty);
@@ -96,13 +93,6 @@ namespace OxyPlot.Wpf
         {
             get => (string)GetValue(TitleProperty);
             set => SetValue(TitleProperty, value);
-        }
-
-        /// <summary>Line colour; Transparent: the plot picks one by the series' place.</summary>
-        public Color Color
-        {
-            get => (Color)GetValue(ColorProperty);
-            set => SetValue(ColorProperty, value);
         }
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -212,7 +202,7 @@ namespace OxyPlot.Wpf
             {
                 List<DataPoint> points = data[i];
                 if (points.Count < 2) continue;
-                Color color = Series[i].Color == Colors.Transparent ? DefaultColors[i % DefaultColors.Length] : Series[i].Color;
+                Color color = DefaultColors[i % DefaultColors.Length];
                 var geometry = new StreamGeometry();
                 using (StreamGeometryContext ctx = geometry.Open())
                 {
@@ -273,7 +263,7 @@ namespace OxyPlot.Wpf
             for (int i = 0; i < Series.Count; i++)
             {
                 if (string.IsNullOrEmpty(Series[i].Title)) continue;
-                Color color = Series[i].Color == Colors.Transparent ? DefaultColors[i % DefaultColors.Length] : Series[i].Color;
+                Color color = DefaultColors[i % DefaultColors.Length];
                 FormattedText title = Text(Series[i].Title);
                 double x = area.Right - title.Width - 30;
                 dc.DrawLine(new Pen(new SolidColorBrush(color), 2), new Point(x, y + title.Height / 2), new Point(x + 20, y + title.Height / 2));

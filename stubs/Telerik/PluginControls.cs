@@ -203,19 +203,7 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(double?), typeof(RadNumericUpDown),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
-
-        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
-            nameof(Minimum), typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(double.MinValue, OnRangeChanged));
-
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-            nameof(Maximum), typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(double.MaxValue, OnRangeChanged));
-
-        public static readonly DependencyProperty SmallChangeProperty = DependencyProperty.Register(
-            nameof(SmallChange), typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(1.0));
-
-        public static readonly DependencyProperty NumberDecimalDigitsProperty = DependencyProperty.Register(
-            nameof(NumberDecimalDigits), typeof(int), typeof(RadNumericUpDown), new PropertyMetadata(-1, OnRangeChanged));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
         private static readonly ControlTemplate NumericTemplate = CreateTemplate();
 
@@ -237,50 +225,11 @@ namespace Telerik.Windows.Controls
             set => SetValue(ValueProperty, value);
         }
 
-        public double Minimum
-        {
-            get => (double)GetValue(MinimumProperty);
-            set => SetValue(MinimumProperty, value);
-        }
-
-        public double Maximum
-        {
-            get => (double)GetValue(MaximumProperty);
-            set => SetValue(MaximumProperty, value);
-        }
-
-        /// <summary>The step of the up and down buttons.</summary>
-        public double SmallChange
-        {
-            get => (double)GetValue(SmallChangeProperty);
-            set => SetValue(SmallChangeProperty, value);
-        }
-
-        /// <summary>Decimals shown; -1 shows the value as it is.</summary>
-        public int NumberDecimalDigits
-        {
-            get => (int)GetValue(NumberDecimalDigitsProperty);
-            set => SetValue(NumberDecimalDigitsProperty, value);
-        }
-
-        private static object CoerceValue(DependencyObject d, object value)
-        {
-            var control = (RadNumericUpDown)d;
-            if (value is double v) return Math.Max(control.Minimum, Math.Min(control.Maximum, v));
-            return value;
-        }
-
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (RadNumericUpDown)d;
             control.ShowValue();
             control.ValueChanged?.Invoke(control, new RadRangeBaseValueChangedEventArgs((double?)e.NewValue));
-        }
-
-        private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            d.CoerceValue(ValueProperty);
-            ((RadNumericUpDown)d).ShowValue();
         }
 
         public override void OnApplyTemplate()
@@ -289,8 +238,8 @@ namespace Telerik.Windows.Controls
             text = (TextBox)GetTemplateChild("PART_Text");
             text.KeyDown += (s, e) => { if (e.Key == Key.Enter) Commit(); };
             text.LostKeyboardFocus += (s, e) => Commit();
-            ((ButtonBase)GetTemplateChild("PART_Up")).Click += (s, e) => Step(SmallChange);
-            ((ButtonBase)GetTemplateChild("PART_Down")).Click += (s, e) => Step(-SmallChange);
+            ((ButtonBase)GetTemplateChild("PART_Up")).Click += (s, e) => Step(1);
+            ((ButtonBase)GetTemplateChild("PART_Down")).Click += (s, e) => Step(-1);
             ShowValue();
         }
 
@@ -318,7 +267,7 @@ namespace Telerik.Windows.Controls
         {
             if (text == null) return;
             double? value = Value;
-            text.Text = shownText = value == null ? "" : NumberDecimalDigits >= 0 ? value.Value.ToString("F" + NumberDecimalDigits, CultureInfo.CurrentCulture) : value.Value.ToString(CultureInfo.CurrentCulture);
+            text.Text = shownText = value == null ? "" : value.Value.ToString(CultureInfo.CurrentCulture);
         }
 
         private static ControlTemplate CreateTemplate()
