@@ -44,7 +44,7 @@ namespace Thorlabs.Device.Shell.View
                 this.MainContent.Content = device.Plugin.GetPluginUI().GetMainView();
                 connectButton.LargeImage = this.Resources["Link_Broken_OutlineDrawingImage"] as ImageSource;
                 Infrastructure.RibbonButtonHelper.SetAttachedSmallImage(connectButton, this.Resources["Link_Broken_OutlineDrawingImage"] as ImageSource);
-                connectButton.Text = localizationService.GetLocalizationString(ShellLocalizationKey.DisconnectRibbonButton);
+                connectButton.SetBinding(RadRibbonButton.TextProperty, (System.Windows.Data.BindingBase)new LocalString(ShellLocalizationKey.DisconnectRibbonButton).ProvideValue(null));
 
                 ThorlabsProduct.SerialNo = device.SerialNumber;
             }
@@ -57,7 +57,7 @@ namespace Thorlabs.Device.Shell.View
                         MainContent.Content = null;
                         connectButton.LargeImage = this.Resources["Link_OutlineDrawingImage"] as ImageSource;
                         Infrastructure.RibbonButtonHelper.SetAttachedSmallImage(connectButton, this.Resources["Link_OutlineDrawingImage"] as ImageSource);
-                        connectButton.Text = localizationService.GetLocalizationString(ShellLocalizationKey.ConnectRibbonButton);
+                        connectButton.SetBinding(RadRibbonButton.TextProperty, (System.Windows.Data.BindingBase)new LocalString(ShellLocalizationKey.ConnectRibbonButton).ProvideValue(null));
 
                         ThorlabsProduct.SerialNo = "";
                     });

@@ -72,7 +72,7 @@ namespace Thorlabs.Device.Plugin.View
             {
                 return;
             }
-            Parent.SetBypassMotorBlocking(e.NewValue.Value);
+            Parent.SetBypassMotorBlocking(e.NewValue.GetValueOrDefault());
         }
 
         private void PointingSaveButton_Click(object sender, RoutedEventArgs e)

@@ -75,6 +75,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 if (paths.Count() != 2)
                     return;
 
+                if (File.Exists(paths[1]) && paths[1].Contains(".rfspc"))
+                    OPARefSpecSelection = paths[1];
+                else
+                    OPARefSpecSelection = "None";
                 if (File.Exists(paths[0]) && paths[0].Contains(".rfspc"))
                 {
                     RefSpecSelection = paths[0];
@@ -83,10 +87,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 else
                     HPRefSpecSelection = "None";
                 
-                if (File.Exists(paths[1]) && paths[1].Contains(".rfspc"))
-                    OPARefSpecSelection = paths[1];
-                else
-                    OPARefSpecSelection = "None";
                 
                 
             }
