@@ -222,6 +222,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 Task.Run(() => { System.Windows.MessageBox.Show("Device Disconnected");});
                 e.IsExecutionSuccessful = false;
+                yfiDataService.TryCloseDevice();
                 BroadcastDeviceDisconnectedMessage();
             }
         }

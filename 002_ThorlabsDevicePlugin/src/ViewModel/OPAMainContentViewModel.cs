@@ -252,6 +252,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
          {
             Task.Run(() => MessageBox.Show("Device Disconnected"));
             e.IsExecutionSuccessful = false;
+            yfiDataService.TryCloseDevice();
             BroadcastDeviceDisconnectedMessage();
          }
         }

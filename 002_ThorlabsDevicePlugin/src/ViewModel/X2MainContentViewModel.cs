@@ -330,6 +330,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 					MessageBox.Show("Device Disconnected");
 				});
 				e.IsExecutionSuccessful = false;
+				yfiDataService.TryCloseDevice();
 				BroadcastDeviceDisconnectedMessage();
 				return;
 			}
