@@ -74,12 +74,7 @@ namespace Thorlabs.Device.Shell.ViewModel
         }
 
         /// <summary>The returned task ends when the status is known.</summary>
-        public Task RefreshCommandExecute()
-        {
-            return Refresh();
-        }
-
-        private async Task Refresh()
+        public async Task RefreshCommandExecute()
         {
             CanDownload = false;
             LastestVersion = "";
