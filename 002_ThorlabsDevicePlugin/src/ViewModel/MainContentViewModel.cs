@@ -6,6 +6,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -401,7 +402,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 foreach(DataPoint s in xy)
                 {
-                    line = s.X.ToString() + "," + s.Y.ToString() + "\n";
+                    line = s.X.ToString(CultureInfo.InvariantCulture) + "," + s.Y.ToString(CultureInfo.InvariantCulture) + "\n";
                     for(byte e = 0; e < line.Length; e++)
                     {
                         fs.WriteByte((byte)line[e]);

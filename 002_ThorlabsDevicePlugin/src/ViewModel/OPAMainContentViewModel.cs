@@ -8,6 +8,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using System.ComponentModel;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -455,7 +456,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
          {
             foreach (var point in xy)
             {
-               data = point.X.ToString() + ',' + point.Y.ToString() + '\n';
+               data = point.X.ToString(CultureInfo.InvariantCulture) + ',' + point.Y.ToString(CultureInfo.InvariantCulture) + '\n';
                for (byte i = 0; i < data.Length; i++)
                {
                   fs.WriteByte(((byte)data[i]));

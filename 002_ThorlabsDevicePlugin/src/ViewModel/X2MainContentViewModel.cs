@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -533,7 +534,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 foreach (var point in xy)
                 {
-                    buffer = point.X.ToString() + "," + point.Y.ToString() + "\n";
+                    buffer = point.X.ToString(CultureInfo.InvariantCulture) + "," + point.Y.ToString(CultureInfo.InvariantCulture) + "\n";
                     for (byte i = 0; i < buffer.Length; i++)
                     {
                         fs.WriteByte(((byte)buffer[i]));
