@@ -70,16 +70,16 @@ namespace Thorlabs.Device.Plugin.EventHandler
             {
                 return 1;
             }
-            using (var stream = new FileStream(dialog.FileName, FileMode.Create))
+            try
             {
-                try
+                using (var stream = new FileStream(dialog.FileName, FileMode.Create))
                 {
                     serializer.Serialize(stream, profile);
                 }
-                catch (Exception)
-                {
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                return 1;
             }
             currentDirectory = dialog.FileName.Substring(0, dialog.FileName.LastIndexOf('\\'));
             SetCurrentDirectory(currentDirectory);
@@ -119,17 +119,17 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 return -1;
             }
 
-            using (FileStream fs = new FileStream(dialog.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+            try
             {
-                try
+                using (FileStream fs = new FileStream(dialog.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     profile = serializer.Deserialize(fs) as DeviceProfileModel;
                 }
-                catch (Exception)
-                {
-                    profile = null;
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                profile = null;
+                return 1;
             }
             currentDirectory = dialog.FileName.Substring(0, dialog.FileName.LastIndexOf('\\'));
             SetCurrentDirectory(currentDirectory);
@@ -167,8 +167,10 @@ namespace Thorlabs.Device.Plugin.EventHandler
             {
                 return false;
             }
+            using var user = WindowsIdentity.GetCurrent();
             var accessRules = security.GetAccessRules(true, true, typeof(SecurityIdentifier));
-            foreach (FileSystemAccessRule rule in accessRules.Cast<FileSystemAccessRule>().Where(rule => ((int)rule.FileSystemRights & (int)NECESSARY_WRITE_PRIVILEGE) == (int)NECESSARY_WRITE_PRIVILEGE))
+            foreach (FileSystemAccessRule rule in accessRules.Cast<FileSystemAccessRule>().Where(rule => (rule.IdentityReference.Equals(user.User) || user.Groups.Contains(rule.IdentityReference))
+                && ((int)rule.FileSystemRights & (int)NECESSARY_WRITE_PRIVILEGE) == (int)NECESSARY_WRITE_PRIVILEGE))
             {
                 switch (rule.AccessControlType)
                 {
