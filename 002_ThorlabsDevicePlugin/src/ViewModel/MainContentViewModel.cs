@@ -347,7 +347,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         }
         private void ManualScaleXCommandExecute()
         {
-            if (ManualZoomX == false)
+            if (ManualZoomX == false && YFiHPModelDevice.OscSpectrumData.Count > 0)
             {
                 XMax = (int)YFiHPModelDevice.OscSpectrumData.Last().X;
                 XMin = (int)YFiHPModelDevice.OscSpectrumData.First().X;

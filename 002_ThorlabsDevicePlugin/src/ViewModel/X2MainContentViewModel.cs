@@ -476,7 +476,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
 		private void ManualScaleXCommandExecute()
 		{
-            if (ManualZoomX == false)
+            if (ManualZoomX == false && yfiHPDeviceModel.OscSpectrumData.Count > 0)
             {
                 XMax = (int)yfiHPDeviceModel.OscSpectrumData.Last().X;
                 XMin = (int)yfiHPDeviceModel.OscSpectrumData[0].X;
