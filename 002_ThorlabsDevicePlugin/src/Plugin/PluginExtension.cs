@@ -39,8 +39,8 @@ namespace Thorlabs.Device.Plugin.Plugin
             else
             {
                 // 32 bit system
-                var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                var key = localKey.OpenSubKey("Software\\Thorlabs\\" + ThorlabsProduct.ProductName);
+                using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (var key = localKey.OpenSubKey("Software\\Thorlabs\\" + ThorlabsProduct.ProductName))
                 if (key != null)
                 {
                     string path = Convert.ToString(key.GetValue("AppPath"));
