@@ -89,6 +89,33 @@ namespace Thorlabs.Device.Tests
             lock (canceled)
                 Assert.Single(canceled, c => c);
         }
+
+        private class CatchingContext : SynchronizationContext
+        {
+            public Exception Caught;
+            public override void Post(SendOrPostCallback d, object state) =>
+                ThreadPool.QueueUserWorkItem(_ => { try { d(state); } catch (Exception e) { Caught = e; } });
+        }
+
+        [Fact]
+        public void StopDuringPauseForLeavesNothingToResume()
+        {
+            // PauseFor's continuation and any exception it throws go to this context, not the process.
+            var context = new CatchingContext();
+            var previous = SynchronizationContext.Current;
+            int cycles = 0;
+            var service = new PollingService();
+            service.SetInterval(10);
+            service.PollingExecuteEvent += (s, e) => Interlocked.Increment(ref cycles);
+            service.Start();
+            Assert.True(WaitFor(() => cycles >= 1));
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { service.PauseFor(50); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            service.Stop();
+            Thread.Sleep(300);
+            Assert.Null(context.Caught);
+        }
     }
 
     public class LocalizationManagerTests

@@ -63,7 +63,8 @@ namespace Thorlabs.Device.Shared.PollingService {
                     });
                     if (StopServiceWhenExecuteFailed) {
                         // A later Start can then create a fresh loop, and a later Stop returns at
-                        // once because the task is null.
+                        // once because the task is null. Stop, Pause and Resume may run on other
+                        // threads meanwhile, so none of them relies on a field staying set.
                         Cleanup();
                         return;
                     }
@@ -88,8 +89,10 @@ namespace Thorlabs.Device.Shared.PollingService {
             pollingEvent = new ManualResetEventSlim(true);
             pollingTaskCancellationTokenSource = new CancellationTokenSource();
             // Assigned before the loop runs, so a first cycle that fails and cleans up is not
-            // followed by a stale task that Stop would then try to cancel.
-            pollingTask = new Task(OnPolling, pollingTaskCancellationTokenSource.Token);
+            // followed by a stale task that Stop would then try to cancel. The task gets no token:
+            // one canceled before it ran would make Stop's wait throw; the loop sees the
+            // cancellation itself and returns.
+            pollingTask = new Task(OnPolling);
             pollingTask.Start();
         }
 
@@ -98,7 +101,7 @@ namespace Thorlabs.Device.Shared.PollingService {
             if (pollingEvent == null) {
                 throw new InvalidOperationException("Service is not running.");
             }
-            pollingEvent.Reset();
+            pollingEvent?.Reset();
         }
 
         /// <inheritdoc cref="IPollingService.Resume" />
@@ -106,21 +109,23 @@ namespace Thorlabs.Device.Shared.PollingService {
             if (pollingEvent == null) {
                 throw new InvalidOperationException("Service is not running.");
             }
-            pollingEvent.Set();
+            pollingEvent?.Set();
         }
 
         /// <inheritdoc cref="IPollingService.PauseFor" />
         public async void PauseFor(int ms) {
-            // Returns to the caller at the await; after ms milliseconds, Resume sets the event.
+            // Returns to the caller at the await; after ms milliseconds the event is set again,
+            // unless Stop has ended the service meanwhile and left nothing to resume.
             Pause();
             await Task.Delay(ms);
-            Resume();
+            pollingEvent?.Set();
         }
 
         /// <inheritdoc cref="IPollingService.Stop" />
         public void Stop() {
+            var task = pollingTask;
             //If polling task is null, it means that no need to stop.
-            if (pollingTask == null) {
+            if (task == null) {
                 return;
             }
 
@@ -129,12 +134,12 @@ namespace Thorlabs.Device.Shared.PollingService {
                     "You can stop a polling service in its polling thread. Try to call this function in another thread.");
             }
 
-            pollingTaskCancellationTokenSource.Cancel();
+            pollingTaskCancellationTokenSource?.Cancel();
             // Wakes a paused loop so it can see the cancellation and return; the wait below blocks
             // until it has.
-            pollingEvent.Set();
+            pollingEvent?.Set();
             //Wait for cancellation of polling thread.
-            pollingTask.Wait();
+            task.Wait();
 
             Cleanup();
         }
