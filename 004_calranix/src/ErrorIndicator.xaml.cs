@@ -45,12 +45,13 @@ namespace calranix
         {
             error_ = false;
             err_label_.Content = "";
+            err_msg_ = "";
+            status_led_.Fill = new SolidColorBrush(Colors.Green);
         }
 
         private void err_reset_btn_Click(object sender, RoutedEventArgs e)
         {
             Reset();
-            status_led_.Fill = new SolidColorBrush(Colors.Green);
         }
     }
 }

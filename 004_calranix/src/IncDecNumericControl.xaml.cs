@@ -59,7 +59,8 @@ namespace calranix
         {
             double val = 0;
             
-            if (double.TryParse(text_.Text, out val))
+            // The text shows three decimals, so a value equal to the shown one is no step at all.
+            if (double.TryParse(text_.Text, out val) && val != Math.Round(Numeric_Data_, 3))
             { 
                 NumericEventArgs args = new NumericEventArgs();
                 if ( val > Numeric_Data_ )
