@@ -113,12 +113,13 @@ namespace Thorlabs.Device.Shell.ViewModel
                 if (!IsConnected)
                 {
                     IsConnecting = true;
-                    Window window = new SelectSingleDeviceWindow()
+                    var window = new SelectSingleDeviceWindow()
                     {
                         Owner = Application.Current.MainWindow
                     };
 
-                    bool? result = window.ShowDialog() as bool?;
+                    window.ShowDialog();
+                    bool? result = window.DialogResult;
 
                     // Only an accepted dialog connects; cancelling or closing it leaves the state
                     // unchanged.
@@ -143,7 +144,7 @@ namespace Thorlabs.Device.Shell.ViewModel
             {
                 // In this mode the dialog's own view model connects and disconnects units, so
                 // IsConnected and serialNumber here stay untouched.
-                Window connectWindow = new SelectDeviceWindow()
+                var connectWindow = new SelectDeviceWindow()
                 {
                     Owner = Application.Current.MainWindow
                 };
@@ -157,7 +158,7 @@ namespace Thorlabs.Device.Shell.ViewModel
             // GetPOH returns runtime hours as comma-separated text, which is split below.
             str = commonServices.GetPOH();
 
-            Window window = new OptionWindow()
+            var window = new OptionWindow()
             {
                 Owner = Application.Current.MainWindow,
             };
@@ -182,7 +183,7 @@ namespace Thorlabs.Device.Shell.ViewModel
 
         private void SWUpdateCommandExecute()
         {
-            Window window = new UpdateWindow()
+            var window = new UpdateWindow()
             {
                 Owner = Application.Current.MainWindow,
             };
@@ -192,7 +193,7 @@ namespace Thorlabs.Device.Shell.ViewModel
 
         private void SupportCommandExecute()
         {
-            Window window = new SupportWindow()
+            var window = new SupportWindow()
             {
                 Owner = Application.Current.MainWindow,
             };
@@ -202,7 +203,7 @@ namespace Thorlabs.Device.Shell.ViewModel
 
         private void HelpCommandExecute()
         {
-            Window window = new HelpWindow()
+            var window = new HelpWindow()
             {
                 Owner = Application.Current.MainWindow,
             };
