@@ -262,4 +262,23 @@ namespace Thorlabs.Device.Tests
             Assert.Equal("1200,1100,0", poh);
         }
     }
+
+    public class PluginCommandQueueTests
+    {
+        [Fact]
+        public void RemoveTimedOutCmds_CallsBackEachCommandItRemoves()
+        {
+            Type type = typeof(YFiDataService).Assembly.GetType("Thorlabs.Device.Plugin.Model.SentQueue"); // internal
+            object queue = Activator.CreateInstance(type);
+            var answers = new List<string>();
+            // The first command times out while the second's slow timeout callback runs.
+            type.GetMethod("Enqueue").Invoke(queue, new object[] { "SET_TIME,RC:", new CmdCallback(answers.Add), 100 });
+            type.GetMethod("Enqueue").Invoke(queue, new object[] { "GET_SM_STATE,RC:", new CmdCallback(r => Thread.Sleep(200)), 0 });
+
+            type.GetMethod("RemoveTimedOutCmds").Invoke(queue, null);
+            type.GetMethod("RemoveTimedOutCmds").Invoke(queue, null);
+
+            Assert.Equal(new[] { "SET_TIME,RC:33000\n" }, answers);
+        }
+    }
 }

@@ -148,13 +148,13 @@ namespace Thorlabs.Device.Plugin.Model
             lock (queue)
             {
                 // Timeout each Cmd
-                IEnumerable<Cmd> timed_out = queue.Where(x => x.TimedOut);
+                IEnumerable<Cmd> timed_out = queue.Where(x => x.TimedOut).ToList();
                 foreach (Cmd cmd in timed_out)
                 {
                     cmd.Callback?.Invoke(cmd.Data + "33000\n");
                 }
-                // Remove all timed out commands
-                queue.RemoveAll(cmd => cmd.TimedOut);
+                // Remove the timed out commands called back above
+                queue.RemoveAll(cmd => timed_out.Contains(cmd));
             }
         }
     }
