@@ -79,7 +79,7 @@ namespace Thorlabs.Device.Plugin.Model
             int length = 10240;
             byte[] data = new byte[length];
             int n = YFiHPDeviceCommandProvider.YFiHPDeviceList(data, length);
-            if (n > 0) result = System.Text.Encoding.UTF8.GetString(data, 0, length);
+            if (n > 0) result = System.Text.Encoding.UTF8.GetString(data, 0, length).TrimEnd('\0');
             return n;
         }
 
@@ -106,6 +106,7 @@ namespace Thorlabs.Device.Plugin.Model
                 }
                 catch (Exception eOpen)
                 {
+                    client?.Close();
                     MessageBox.Show(eOpen.ToString());
                     deviceHandle = ERROR;
                 }
@@ -447,7 +448,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 try
                 {
-                    recvStream.Read(bytes, 0, bytes.Length);
+                    if (recvStream.Read(bytes, 0, bytes.Length) == 0) throw new System.IO.IOException("The laser closed the connection");
                     incy = Encoding.ASCII.GetString(bytes);
                     while (incy.Contains('\0')) incy = incy.Remove(incy.IndexOf('\0'));
                     Array.Clear(bytes, 0, bytes.Length);
@@ -459,7 +460,7 @@ namespace Thorlabs.Device.Plugin.Model
                 try
                 {
                     buffy += incy;
-                    while (buffy.Contains('#') && buffy.Contains('\n'))
+                    while (buffy.Contains('#') && buffy.IndexOf('\n', buffy.IndexOf('#')) >= 0)
                     {
                         ind = buffy.IndexOf("#");
                         if (ind != 0)
@@ -489,11 +490,12 @@ namespace Thorlabs.Device.Plugin.Model
         internal void StopClient()
         {
             // Close everything.
+            connected = false;
             client.Close();
             recvStream.Close();
             sendStream.Close();
-            recvThread.Abort();
             procThread.Abort();
+            recvThread.Abort();
         }
 
         public static string GetActions(Type t)
@@ -601,9 +603,9 @@ namespace Thorlabs.Device.Plugin.Model
             look_list.Add(Properties.Settings.Default.NetworkAddress);
             foreach (var item in look_list)
             {
+                TcpClient client = null;
                 try
                 {
-                    TcpClient client = null;
                     if (item.Contains("127"))
                     {
                         client = YFiHPDeviceOpen(item, 50000);
@@ -621,8 +623,8 @@ namespace Thorlabs.Device.Plugin.Model
 
                     SendCommand("HANDSHAKE", cmdStream);
 
-                    cmdStream.Read(incy, 0, incy.Length);
-                    resp = Encoding.ASCII.GetString(incy);
+                    int n = cmdStream.Read(incy, 0, incy.Length);
+                    resp = Encoding.ASCII.GetString(incy, 0, n);
 
                     if (resp.Contains("HANDSHAKE,RC:0"))
                     {
@@ -638,6 +640,7 @@ namespace Thorlabs.Device.Plugin.Model
                 catch (System.Exception e)
                 {
                     //probably just isn't there
+                    client?.Close();
                 }
             }
             temp = Encoding.Default.GetBytes(temp_list);
@@ -649,7 +652,15 @@ namespace Thorlabs.Device.Plugin.Model
         public static TcpClient YFiHPDeviceOpen(string ip_addr, int port)
         {
             TcpClient client = new TcpClient();
-            client.ConnectAsync(ip_addr, port).Wait(500);
+            try
+            {
+                client.ConnectAsync(ip_addr, port).Wait(500);
+            }
+            catch
+            {
+                client.Close();
+                throw;
+            }
 
             return client;
         } //YFiHPDeviceOpen
