@@ -64,6 +64,7 @@ namespace Thorlabs.Device.Tests
     {
         private const string Reply = "QUERY_SETTINGS,RC:0,COMPRESSOR_SETPOINT:12000,DDG_DIVISION:2,PRIMITIVE_FREQUENCY:40," +
             "PWRAMP_MAX_CURRENT:12.5,PWR_SPECTROMETER_SN:SP0001,OPA_MAX_REPRATE:10,PIEZO_X_MAX:5,OPA_SPECTROMETER_SN:SP0002," +
+            "TIME_OVERLAP_MAX:10,TIME_OVERLAP_MIN:0.5,TIME_OVERLAP_SETPOINT:4.3," +
             "REP_RATE_DIVISORS:1`2`4`8,PWR_CURRENTS:10`8.5`7`5.5,DISPERSION_OFFSETS:100`200`300`400\n";
 
         private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
@@ -106,11 +107,36 @@ namespace Thorlabs.Device.Tests
             Assert.Equal(10f, settings._OPAMaxRepRate.Value);
             Assert.Equal(5f, settings._PiezoXMax.Value);
             Assert.Equal("SP0002", settings._OPASpecSn.Value);
+            Assert.Equal(new[] { 10f, 0.5f, 4.3f }, new[] { settings._TimeOverlapMax.Value, settings._TimeOverlapMin.Value, settings._TimeOverlapSetpoint.Value });
             Assert.Equal(new[] { 4, 8 }, settings.OPARepRateTable.RepRateDivisors);
             Assert.Equal(new[] { "10.00", "5.00" }, settings.OPARepRateTable.RepRates);
             Assert.Equal(new[] { 7f, 5.5f }, settings.OPARepRateTable.PowerDiodeCurrents);
             Assert.Equal(new[] { 300, 400 }, settings.OPARepRateTable.DisperionOffsets);
             Assert.Equal(new[] { 1, 2, 4, 8 }, settings.BaseRepRateTable.RepRateDivisors);
+        }
+
+        [Fact]
+        public void OPASettings_MaximumBelowEveryRate_LeavesTheOpaTableEmpty()
+        {
+            var settings = new OPASettings();
+
+            settings.LoadFromString(Reply.Replace("OPA_MAX_REPRATE:10", "OPA_MAX_REPRATE:1"));
+
+            Assert.Empty(settings.OPARepRateTable.RepRateDivisors);
+            Assert.Empty(settings.OPARepRateTable.RepRates);
+            Assert.Equal(new[] { 1, 2, 4, 8 }, settings.BaseRepRateTable.RepRateDivisors);
+        }
+
+        [Fact]
+        public void YFiSettings_ReadTheDevicesDotDecimalsOnACommaCulture()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var settings = new YFiSettings();
+
+            settings.LoadFromString(Reply);
+
+            Assert.Equal(12.5f, settings._PwrDiodeMaxCurrent.Value);
+            Assert.Equal(new[] { 10f, 8.5f, 7f, 5.5f }, settings.RepRateTable.PowerDiodeCurrents);
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Thorlabs;
@@ -111,7 +112,7 @@ namespace Thorlabs.Device.Plugin.Model
 
         public void SetBypassMotor(double pos)
         {
-            dataService.SetBypassMotorPosition((int)(pos * kBypassCountsPerDeg), ProcessBypassMotorPosition);
+            dataService.SetBypassMotorPosition((int)(pos * kBypassCountsPerDeg), CheckRC);
         }
 
         public void SetBypassMotorBlocking(double pos)
@@ -151,10 +152,10 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 foreach (DataPoint dp in OscSpectrumData)
                 {
-                    data_string += "," + dp.X.ToString() + ":" + dp.Y.ToString();
+                    data_string += "," + dp.X.ToString(CultureInfo.InvariantCulture) + ":" + dp.Y.ToString(CultureInfo.InvariantCulture);
                 }
             }
-            data_string = data_string.Substring(1, data_string.Length - 1);
+            data_string = data_string.TrimStart(',');
             dataService.WriteTimeOverlapReference(data_string, ProcessWriteTimeOverlapReference);
         }
 
@@ -280,21 +281,21 @@ namespace Thorlabs.Device.Plugin.Model
             }
             if (tokenDictionary.TryGetValue("OPA_ENG", out str) && OPAMode.Val)
             {
-                if (double.TryParse(str, out double val))
+                if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                 {
                     WildcardValueString.SetDiscrete((val * 1000).ToString("F2") + " nJ");
                 }
             }
             else if (tokenDictionary.TryGetValue("OUTPUT_PWR", out str))
             {
-                if (double.TryParse(str, out double val))
+                if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                 {
                     WildcardValueString.SetDiscrete(val.ToString("F2") + " W");
                 }
             }
             if (tokenDictionary.TryGetValue("OPA_PWR", out str) && OPAMode.Val)
             {
-                if (double.TryParse(str, out double val) && OPAMode.Val)
+                if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double val) && OPAMode.Val)
                 {
                     OPAPowerValueString.SetDiscrete(val.ToString("F2") + " W");
                 }
@@ -312,21 +313,21 @@ namespace Thorlabs.Device.Plugin.Model
             }
             if (tokenDictionary.TryGetValue("PIEZO_X", out str))
             {
-                if (double.TryParse(str, out double val))
+                if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                 {
                     PiezoXPosition = val;
                 }
             }
             if (tokenDictionary.TryGetValue("PIEZO_Y", out str))
             {
-                if (double.TryParse(str, out double val))
+                if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                 {
                     PiezoYPosition = val;
                 }
             }
             if (tokenDictionary.TryGetValue("TIME_OVERLAP_POSITION", out str))
             {
-                if (double.TryParse(str, out double val))
+                if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                 {
                     TimeOverlapPosition = val;
                 }

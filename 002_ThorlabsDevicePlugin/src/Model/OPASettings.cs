@@ -45,6 +45,9 @@ namespace Thorlabs.Device.Plugin.Model
             this.FSettings.Add(_PiezoYMin);
             this.FSettings.Add(_PiezoXSetpoint);
             this.FSettings.Add(_PiezoYSetpoint);
+            this.FSettings.Add(_TimeOverlapMax);
+            this.FSettings.Add(_TimeOverlapMin);
+            this.FSettings.Add(_TimeOverlapSetpoint);
             this.StrSettings.Add(_OPASpecSn);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using OxyPlot;
 using Prism.Mvvm;
@@ -144,7 +145,7 @@ namespace Thorlabs.Device.Plugin.Model
                     foreach (string str in System.IO.File.ReadLines(path))
                     {
                         refSpectrumData.Add(
-                            new DataPoint(double.Parse(str.Split(',')[0]), double.Parse(str.Split(',')[1])));
+                            new DataPoint(double.Parse(str.Split(',')[0], CultureInfo.InvariantCulture), double.Parse(str.Split(',')[1], CultureInfo.InvariantCulture)));
                     }
                 }
                 catch (Exception)
@@ -322,7 +323,7 @@ namespace Thorlabs.Device.Plugin.Model
             }
             else
             {
-                Task.Run(() => SaveLogDialog(res));
+                Application.Current.Dispatcher.InvokeAsync(() => SaveLogDialog(res));
             }
 
 
@@ -369,7 +370,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 if (tokens.TryGetValue("CURRENT", out current_string))
                 {
-                    if (double.TryParse(current_string, out current))
+                    if (double.TryParse(current_string, NumberStyles.Float, CultureInfo.InvariantCulture, out current))
                     {
                         PowerAmpDiodeCurrent.Val = current;
                     }
@@ -393,7 +394,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             if (tokens.TryGetValue("PWR_DIODE_CURRENT", out tempStr) && PowerAmpDiodeCurrent.Valid)
             {
-                if (double.TryParse(tempStr, out val_float))
+                if (double.TryParse(tempStr, NumberStyles.Float, CultureInfo.InvariantCulture, out val_float))
                 {
                     if (PowerAmpDiodeCurrent.Val != val_float)
                     {
@@ -404,7 +405,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             if (tokens.TryGetValue("OUTPUT_PWR", out tempStr))
             {
-                if (double.TryParse(tempStr, out val_float))
+                if (double.TryParse(tempStr, NumberStyles.Float, CultureInfo.InvariantCulture, out val_float))
                 {
                     OutputPwrValueString.SetDiscrete(val_float.ToString("F2") + " W");
                 }
@@ -412,7 +413,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             if (tokens.TryGetValue("OUTPUT_ENG", out tempStr))
             {
-                if (double.TryParse(tempStr, out val_float))
+                if (double.TryParse(tempStr, NumberStyles.Float, CultureInfo.InvariantCulture, out val_float))
                 {
                     OutputEngValueString.SetDiscrete(val_float.ToString("F2") + " uJ");
                 }
@@ -478,7 +479,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             if (tokens.TryGetValue("REPETITION_RATE", out tempStr))
             {
-                if (double.TryParse(tempStr, out val_float))
+                if (double.TryParse(tempStr, NumberStyles.Float, CultureInfo.InvariantCulture, out val_float))
                 {
                     RepRateString.SetDiscrete(val_float.ToString("F2") + " MHz");
                 }
@@ -551,10 +552,10 @@ namespace Thorlabs.Device.Plugin.Model
                     continue;
                 }
 
-                success = double.TryParse(tokenized[0], out xvalue);
+                success = double.TryParse(tokenized[0], NumberStyles.Float, CultureInfo.InvariantCulture, out xvalue);
                 if (success)
                 {
-                    success |= double.TryParse(tokenized[1], out yvalue);
+                    success &= double.TryParse(tokenized[1], NumberStyles.Float, CultureInfo.InvariantCulture, out yvalue);
                 }
 
                 if (success)
@@ -616,7 +617,7 @@ namespace Thorlabs.Device.Plugin.Model
 
                 if (tokens.TryGetValue("PWR_DIODE_CURRENT", out tempStr))
                 {
-                    success = double.TryParse(tempStr, out dbl_val);
+                    success = double.TryParse(tempStr, NumberStyles.Float, CultureInfo.InvariantCulture, out dbl_val);
                     if (success)
                     {
                         PowerAmpDiodeCurrent.SetDiscrete(dbl_val);

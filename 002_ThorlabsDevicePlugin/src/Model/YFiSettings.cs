@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Thorlabs.Device.Plugin.Model
@@ -46,7 +47,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 foreach (string str in kvps["PWR_CURRENTS"].Split('`'))
                 {
-                    PowerDiodeCurrents.Add(float.Parse(str));
+                    PowerDiodeCurrents.Add(float.Parse(str, CultureInfo.InvariantCulture));
                 }
             }
             catch { }
@@ -77,6 +78,10 @@ namespace Thorlabs.Device.Plugin.Model
                 return;
             }
             first_index = RepRateDivisors.FindIndex(x => (pfreq.Value / x) <= max_rate);
+            if (first_index < 0)
+            {
+                first_index = RepRateDivisors.Count;
+            }
 
             RepRateDivisors.RemoveRange(0, first_index);
             PowerDiodeCurrents.RemoveRange(0, first_index);
@@ -177,7 +182,7 @@ namespace Thorlabs.Device.Plugin.Model
             {
                 try
                 {
-                    item.Value = float.Parse(token_dict[item.Name]);
+                    item.Value = float.Parse(token_dict[item.Name], CultureInfo.InvariantCulture);
                 }
                 catch { }
             }
