@@ -4,6 +4,7 @@
  * to parse is replaced by zero and a message box is shown.
  */
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -60,15 +61,14 @@ namespace Thorlabs.Device.Shell.View
                     }
                     break;
                 case ParseFor.DOUBLE:
-                    if (double.TryParse(val, out _double))
+                    if (double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out _double))
                     {
-                        this.text_field_.Text = _double.ToString();
+                        this.text_field_.Text = _double.ToString(CultureInfo.InvariantCulture);
                     }
                     else //malformed value
                     {
-                        // The fallback uses two decimals, so the box shows "0.00" in a culture
-                        // whose decimal separator is a point.
-                        this.text_field_.Text = 0.ToString("F2");
+                        // The laser's settings line takes a decimal point whatever the culture.
+                        this.text_field_.Text = 0.ToString("F2", CultureInfo.InvariantCulture);
                         MessageBox.Show("Invalid entry.");
                     }
                     break;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -144,13 +145,13 @@ namespace Thorlabs.Device.Plugin.Model
         public void SavePointingXY(double x, double y, CmdCallback cb)
         {
             sentQueue.Enqueue("SAVE_POINTING_XY,RC:", cb, 10000);
-            YFiHPDeviceCommandProvider.SendCommand("SAVE_POINTING_XY,X:" + x.ToString() + ",Y:" + y.ToString(), sendStream);
+            YFiHPDeviceCommandProvider.SendCommand("SAVE_POINTING_XY,X:" + x.ToString(CultureInfo.InvariantCulture) + ",Y:" + y.ToString(CultureInfo.InvariantCulture), sendStream);
         }
 
         public void SetPowerAmpDiodeCurrent(double amps, CmdCallback cb)
         {
             sentQueue.Enqueue("SET_POWERAMP_DIODE_CURRENT,RC:", cb, 10000);
-            YFiHPDeviceCommandProvider.SendCommand("SET_POWERAMP_DIODE_CURRENT,CURRENT:" + amps.ToString("F2"), sendStream);
+            YFiHPDeviceCommandProvider.SendCommand("SET_POWERAMP_DIODE_CURRENT,CURRENT:" + amps.ToString("F2", CultureInfo.InvariantCulture), sendStream);
         }
 
         public void SoftReset(CmdCallback cb)
@@ -275,13 +276,13 @@ namespace Thorlabs.Device.Plugin.Model
         public void SetPointingXY(double x, double y, CmdCallback cb)
         {
             sentQueue.Enqueue("SET_POINTING_XY,RC:", cb, 5000);
-            YFiHPDeviceCommandProvider.SendCommand("SET_POINTING_XY,X:" + x.ToString() + ",Y:" + y.ToString(), sendStream);
+            YFiHPDeviceCommandProvider.SendCommand("SET_POINTING_XY,X:" + x.ToString(CultureInfo.InvariantCulture) + ",Y:" + y.ToString(CultureInfo.InvariantCulture), sendStream);
         }
 
         public void SetTimeOverlap(double x, CmdCallback cb)
         {
             sentQueue.Enqueue("SET_TIME_OVERLAP_POSITION,RC:", cb, 1000);
-            YFiHPDeviceCommandProvider.SendCommand("SET_TIME_OVERLAP_POSITION,X:" + x.ToString(), sendStream);
+            YFiHPDeviceCommandProvider.SendCommand("SET_TIME_OVERLAP_POSITION,X:" + x.ToString(CultureInfo.InvariantCulture), sendStream);
         }
 
         [ExportAction]
