@@ -8,8 +8,8 @@ using System.Windows.Markup;
 namespace calranix
 {
 	/// <summary>
-	/// Interaction logic for connectionindicator.xaml
-	/// indicates if the device_ is connected
+	/// Interaction logic for ConnectionIndicator.xaml
+	/// indicates if the device is connected
 	/// </summary>
 	public partial class ConnectionIndicator : UserControl
 	{

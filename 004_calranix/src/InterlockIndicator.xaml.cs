@@ -9,7 +9,7 @@ using System.Windows.Markup;
 namespace calranix
 {
 	/// <summary>
-	/// Interaction logic for interlockindicator.xaml
+	/// Interaction logic for InterlockIndicator.xaml
 	/// indicates the state of the interlock
 	/// </summary>
 	public partial class InterlockIndicator : UserControl
