@@ -22,8 +22,7 @@ namespace calranix
 			set
 			{
 				this.state_ = value;
-				bool flag = value;
-				if (flag)
+				if (value)
 				{
 					this.icon_image_.Source = (base.FindResource("Link_OutlineDrawingImage") as System.Windows.Media.DrawingImage);
 				}

@@ -23,8 +23,7 @@ namespace calranix
 			set
 			{
 				this.state_ = value;
-				Interlock interlock = value;
-				switch (interlock)
+				switch (value)
 				{
 				case Interlock.LOCKED:
 					this.icon_image_.Source = (base.FindResource("Lock_DrawingImage") as System.Windows.Media.DrawingImage);

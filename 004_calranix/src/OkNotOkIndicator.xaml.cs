@@ -45,9 +45,8 @@ namespace calranix
 		{
 			get
 			{
-				bool value_ = this.Value_;
 				string result;
-				if (value_)
+				if (this.Value_)
 				{
 					result = "OK";
 				}
@@ -59,8 +58,7 @@ namespace calranix
 			}
 			set
 			{
-				bool value_ = this.Value_;
-				if (value_)
+				if (this.Value_)
 				{
 					this.value_label_.Content = "OK";
 					this.value_label_.Background = new SolidColorBrush(Colors.Green);
