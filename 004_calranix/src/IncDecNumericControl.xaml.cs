@@ -55,7 +55,7 @@ namespace calranix
             this.OnNumericDataChanged( args );
         }
 
-        protected override void text_TextChanged(object sender, RoutedEventArgs e)
+        protected override void text_LostFocus(object sender, RoutedEventArgs e)
         {
             double val = 0;
             

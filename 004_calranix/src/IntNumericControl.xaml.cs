@@ -93,7 +93,7 @@ namespace calranix
             }
         }
 
-        protected override void text_TextChanged(object sender, RoutedEventArgs e)
+        protected override void text_LostFocus(object sender, RoutedEventArgs e)
         {
             int val = 0;
 

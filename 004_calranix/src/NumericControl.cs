@@ -32,7 +32,7 @@ namespace calranix
 
         protected abstract void plus_button_Click(object sender, RoutedEventArgs e);
 
-        protected abstract void text_TextChanged(object sender, RoutedEventArgs e);
+        protected abstract void text_LostFocus(object sender, RoutedEventArgs e);
 
         protected virtual void OnNumericDataChanged(NumericEventArgs e)
         {
