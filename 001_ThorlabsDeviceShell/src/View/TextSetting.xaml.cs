@@ -11,7 +11,7 @@ using System.Windows.Controls;
 namespace Thorlabs.Device.Shell.View
 {
     /// <summary>
-    /// Interaction logic for text_setting.xaml
+    /// Interaction logic for TextSetting.xaml
     /// </summary>
     public partial class TextSetting: UserControl
     {
