@@ -34,10 +34,8 @@ namespace Thorlabs.Device.Shell.View
          * Reads text field and updates text if correct
          * Malformed text is set to null or 0
          */
-        private void text_field__TextChanged(object sender, EventArgs e)
+        private void text_field__LostFocus(object sender, EventArgs e)
         {
-            // The handler runs on focus loss despite its name, so it sees the whole entry at once
-            // rather than each keystroke.
             string val = this.text_field_.Text; //get text
             int _int;
             double _double;
