@@ -8,6 +8,7 @@ namespace Thorlabs.Device.Shell.Infrastructure
 {
     using System.Windows.Media;
     using Telerik.Windows.Controls;
+    using Thorlabs.Device.Shared.Shell;
 
     public class ApplicationTheme
     {
@@ -37,7 +38,7 @@ namespace Thorlabs.Device.Shell.Infrastructure
         {
             switch (index)
             {
-                case 0: // white theme
+                case ColorStyle.Light:
                     // Colour strings use #AARRGGBB. The accent colours and the primary normal,
                     // focus, hover and pressed colours are the same in both themes, so only
                     // surfaces, markers, icons, dividers and borders change between them.
@@ -73,7 +74,7 @@ namespace Thorlabs.Device.Shell.Infrastructure
                     break;
 
                 default:
-                case 1: // black theme
+                case ColorStyle.Dark:
                     MaterialPalette.Palette.AccentNormalColor = (Color)ColorConverter.ConvertFromString("#FFD1EC3C");
                     MaterialPalette.Palette.AccentHoverColor = (Color)ColorConverter.ConvertFromString("#FFE4F577");
                     MaterialPalette.Palette.AccentPressedColor = (Color)ColorConverter.ConvertFromString("#FF8CBD18");
