@@ -59,7 +59,7 @@ namespace Thorlabs.Device.Shell
         private void InitTelerikTheme()
         {
             Infrastructure.ApplicationTheme.SetFontFamily();
-            Infrastructure.ApplicationTheme.SetColorStyle(Properties.Settings.Default.ColorStyle == "Dark" ? ColorStyle.Dark : ColorStyle.Light);
+            Infrastructure.ApplicationTheme.SetColorStyle(Properties.Settings.Default.ColorStyle == Infrastructure.ApplicationTheme.DarkThemeName ? ColorStyle.Dark : ColorStyle.Light);
         }
 
         protected override void InitializeShell()

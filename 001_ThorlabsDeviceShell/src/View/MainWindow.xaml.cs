@@ -137,18 +137,18 @@ namespace Thorlabs.Device.Shell.View
                 if (((RadMenuItem)sender).Header.ToString() == localizationService.GetLocalizationString(ShellLocalizationKey.Dark))
                 {
                     Infrastructure.ApplicationTheme.SetColorStyle(ColorStyle.Dark);
-                    if (Shell.Properties.Settings.Default.ColorStyle != "Dark")
+                    if (Shell.Properties.Settings.Default.ColorStyle != Infrastructure.ApplicationTheme.DarkThemeName)
                     {
-                        Shell.Properties.Settings.Default.ColorStyle = "Dark";
+                        Shell.Properties.Settings.Default.ColorStyle = Infrastructure.ApplicationTheme.DarkThemeName;
                         Shell.Properties.Settings.Default.Save();
                     }
                 }
                 else
                 {
                     Infrastructure.ApplicationTheme.SetColorStyle(ColorStyle.Light);
-                    if (Shell.Properties.Settings.Default.ColorStyle != "Light")
+                    if (Shell.Properties.Settings.Default.ColorStyle != Infrastructure.ApplicationTheme.LightThemeName)
                     {
-                        Shell.Properties.Settings.Default.ColorStyle = "Light";
+                        Shell.Properties.Settings.Default.ColorStyle = Infrastructure.ApplicationTheme.LightThemeName;
                         Shell.Properties.Settings.Default.Save();
                     }
                 }
@@ -175,7 +175,7 @@ namespace Thorlabs.Device.Shell.View
         void RadMenuItemTheme_Loaded(object sender, RoutedEventArgs e)
         {
             RadMenuItem item = sender as RadMenuItem;
-            if (Shell.Properties.Settings.Default.ColorStyle == "Dark")
+            if (Shell.Properties.Settings.Default.ColorStyle == Infrastructure.ApplicationTheme.DarkThemeName)
                 (item.Items[0] as RadMenuItem).IsChecked = true;
             else
                 (item.Items[1] as RadMenuItem).IsChecked = true;
