@@ -18,7 +18,7 @@ namespace Thorlabs.Device.Shell.Localization
         static LocalizationService()
         {
             instance = new LocalizationService();
-            LocalizationShell.ResiterService(instance);
+            LocalizationShell.RegisterService(instance);
         }
 
         public static LocalizationService GetInstance()

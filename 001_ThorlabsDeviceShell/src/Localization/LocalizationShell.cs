@@ -1,5 +1,5 @@
 /*
- * Lets XAML reach the shell localization service: ResiterService stores a service in the base
+ * Lets XAML reach the shell localization service: RegisterService stores a service in the base
  * template's shared static field, which LocalizationService fills from its static constructor.
  */
 namespace Thorlabs.Device.Shell.Localization
@@ -11,7 +11,7 @@ namespace Thorlabs.Device.Shell.Localization
     /// </summary>
     public class LocalizationShell : LocalizationClassTemplate<ShellLocalizationKey>
     {
-        public static void ResiterService(ILocalizationService service)
+        public static void RegisterService(ILocalizationService service)
         {
             LocalizationClassTemplate<ShellLocalizationKey>.serviceInstance = service;
         }
