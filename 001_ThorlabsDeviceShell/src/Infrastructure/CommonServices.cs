@@ -53,7 +53,7 @@ namespace Thorlabs.Device.Shell.Infrastructure
         /// <summary>
         /// Plugin entries polled for devices; empty until CreateEntry runs.
         /// </summary>
-        private List<IPluginEntry> entrieList = new List<IPluginEntry>();
+        private List<IPluginEntry> entryList = new List<IPluginEntry>();
 
         private CommonServices()
         {
@@ -77,9 +77,9 @@ namespace Thorlabs.Device.Shell.Infrastructure
         /// </summary>
         public void CreateEntry()
         {
-            entrieList.Add(new YFiHPDevicePluginEntry());
-            entrieList.Add(new OPAPluginEntry());
-            entrieList.Add(new X2PluginEntry());
+            entryList.Add(new YFiHPDevicePluginEntry());
+            entryList.Add(new OPAPluginEntry());
+            entryList.Add(new X2PluginEntry());
         }
 
         private void SerializeFriendlyNames()
@@ -141,7 +141,7 @@ namespace Thorlabs.Device.Shell.Infrastructure
         public List<DeviceInfo> GetAllDeviceInfoList()
         {
             List<DeviceInfo> devices = new List<DeviceInfo>();
-            foreach (IPluginEntry entry in entrieList)
+            foreach (IPluginEntry entry in entryList)
             {
                 devices.AddRange(entry.GetAvailableDevices());
             }
