@@ -67,7 +67,7 @@ namespace Thorlabs.Device.Shell.ViewModel
             // until Confirm. Handlers are attached to the clones only.
             deviceDetailList = new ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail>(commonServices.GetAllDevicesDetailList().Select(device => device.Clone()));
             foreach (var item in deviceDetailList)
-                item.PropertyChanged += DiviceDetailPropertyChanged;
+                item.PropertyChanged += DeviceDetailPropertyChanged;
             // This baseline comes from a second call and is not cloned. Confirm pairs items by
             // index, so both calls must return the same units in the same order.
             tempDeviceDetailList = new ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail>(commonServices.GetAllDevicesDetailList());
@@ -75,10 +75,10 @@ namespace Thorlabs.Device.Shell.ViewModel
             // here.
             OnPropertyChanged("DeviceDetailList");
             // The handler ignores its arguments; calling it sets the initial select-all state.
-            DiviceDetailPropertyChanged(null, null);
+            DeviceDetailPropertyChanged(null, null);
         }
 
-        private void DiviceDetailPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void DeviceDetailPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // With three units, none checked gives false, all three gives true, and one gives
             // null. An empty list gives false because the zero test comes first.
