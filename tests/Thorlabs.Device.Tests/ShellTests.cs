@@ -132,7 +132,7 @@ namespace Thorlabs.Device.Tests
                 Assert.Equal(LocalizationService.GetInstance().GetLocalizationString(expected), vm.Status);
                 Assert.Equal(canDownload, vm.CanDownload);
                 if (expected == ShellLocalizationKey.CanUpdate || expected == ShellLocalizationKey.NoNeedToUpdate)
-                    Assert.Equal(offered, vm.LastestVersion);
+                    Assert.Equal(offered, vm.LatestVersion);
             }
         }
     }

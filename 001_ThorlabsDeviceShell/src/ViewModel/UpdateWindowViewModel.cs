@@ -35,10 +35,10 @@ namespace Thorlabs.Device.Shell.ViewModel
             get { return ThorlabsProduct.ProductInfoUrl; }
         }
 
-        public string LastestVersion
+        public string LatestVersion
         {
-            get { return lastestVersion; }
-            set { this.SetProperty(ref lastestVersion, value); }
+            get { return latestVersion; }
+            set { this.SetProperty(ref latestVersion, value); }
         }
 
         public string Status
@@ -60,7 +60,7 @@ namespace Thorlabs.Device.Shell.ViewModel
         }
 
         private LocalizationService localizationService = LocalizationService.GetInstance();
-        private string lastestVersion = "";
+        private string latestVersion = "";
         private string status = "";
         private bool canDownload = false;
         private int downloadProgress = 0;
@@ -77,7 +77,7 @@ namespace Thorlabs.Device.Shell.ViewModel
         public async Task RefreshCommandExecute()
         {
             CanDownload = false;
-            LastestVersion = "";
+            LatestVersion = "";
             string versionFile;
             try
             {
@@ -99,10 +99,10 @@ namespace Thorlabs.Device.Shell.ViewModel
                     Status = localizationService.GetLocalizationString(ShellLocalizationKey.NoSoftwareAvailable);
                     return;
                 }
-                Version lastest = new Version((string)product.Attribute("Version"));
+                Version latest = new Version((string)product.Attribute("Version"));
                 downloadUri = new Uri(new Uri(Settings.Default.UpdateAddress), (string)product.Attribute("File"));
-                LastestVersion = lastest.ToString();
-                CanDownload = lastest > new Version(CurrentVersion);
+                LatestVersion = latest.ToString();
+                CanDownload = latest > new Version(CurrentVersion);
                 Status = localizationService.GetLocalizationString(CanDownload ? ShellLocalizationKey.CanUpdate : ShellLocalizationKey.NoNeedToUpdate);
             }
             catch (Exception)
