@@ -125,7 +125,7 @@ namespace Thorlabs.Device.Shell.ViewModel
                     // unchanged.
                     if (result.HasValue && result.Value == true)
                     {
-                        serialNumber = ((SelectSingleDeviceWindow)window).SerialNumber;
+                        serialNumber = window.SerialNumber;
                         commonServices.ConnectDevice(serialNumber);
 
                         IsConnected = commonServices.GetDeviceDetail(serialNumber).IsConnected;
@@ -163,19 +163,19 @@ namespace Thorlabs.Device.Shell.ViewModel
                 Owner = Application.Current.MainWindow,
             };
 
-            ((OptionWindow)window).GetSettingsString = new DelGetSettingsString(commonServices.GetSettingsString);
-            ((OptionWindow)window).SetSettingsString = new DelSetSettingsString(commonServices.SetSettingsString);
-            ((OptionWindow)window).SetTimeOverlapReference = new DelSetSettingsString(commonServices.SetTimeOverlapReference);
-            ((OptionWindow)window).GetLogFile = new DelGetLogFile(commonServices.GetLogFile);
+            window.GetSettingsString = new DelGetSettingsString(commonServices.GetSettingsString);
+            window.SetSettingsString = new DelSetSettingsString(commonServices.SetSettingsString);
+            window.SetTimeOverlapReference = new DelSetSettingsString(commonServices.SetTimeOverlapReference);
+            window.GetLogFile = new DelGetLogFile(commonServices.GetLogFile);
 
             // The runtime text is shown only when at least three fields exist, for example
             // "120,80,40" becomes OSC 120 hr, Preamp 80 hr and Pwramp 40 hr. Shorter text leaves
             // the window without runtime lines.
             if (str.Split(',').Length >= 3)
             {
-                ((OptionWindow)window).UpdatePOH("OSC Runtime = " + str.Split(',')[0] + " hr" +
-                                              "\r\nPreamp Runtime = " + str.Split(',')[1] + " hr" +
-                                              "\r\nPwramp Runtime = " + str.Split(',')[2] + " hr");
+                window.UpdatePOH("OSC Runtime = " + str.Split(',')[0] + " hr" +
+                                 "\r\nPreamp Runtime = " + str.Split(',')[1] + " hr" +
+                                 "\r\nPwramp Runtime = " + str.Split(',')[2] + " hr");
             }
 
             window.ShowDialog();
@@ -211,7 +211,7 @@ namespace Thorlabs.Device.Shell.ViewModel
             // The match is case-sensitive; any other laser type leaves HWType at the window's
             // default.
             if (ThorlabsProduct.LaserType.Contains("OPA"))
-                ((HelpWindow)window).HWType = HelpWindow.HelpWindowProductType.FSL1030OPA;
+                window.HWType = HelpWindow.HelpWindowProductType.FSL1030OPA;
 
             window.ShowDialog();
         }
