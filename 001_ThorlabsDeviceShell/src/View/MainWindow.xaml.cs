@@ -12,12 +12,11 @@ using Thorlabs.Device.Shared.Common;
 using Microsoft.Practices.ServiceLocation;
 using Thorlabs.Device.Shell.Localization;
 using System;
-using System.Windows.Markup;
 using Thorlabs.Device.Shared.Shell;
 
 namespace Thorlabs.Device.Shell.View
 {
-    public partial class MainWindow : RadWindow, IComponentConnector
+    public partial class MainWindow : RadWindow
     {
         static Shared.Localization.LocalizationManager localizationManager = ServiceLocator.Current.GetInstance<Shared.Localization.LocalizationManager>(); //don't change this to Prism named singleton, it might will break below code of languages menu which from Telerik wpf demo
         static Localization.LocalizationService localizationService = Localization.LocalizationService.GetInstance();
