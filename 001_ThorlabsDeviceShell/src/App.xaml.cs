@@ -81,7 +81,6 @@ namespace Thorlabs.Device.Shell
             {
                 string viewName = viewType.FullName;
                 viewName = viewName.Replace(".View.", ".ViewModel.");
-                string viewAssemblyName = viewType.GetTypeInfo().Assembly.FullName;
                 string suffix = viewName.EndsWith("View") ? "Model" : "ViewModel";
                 string viewModelName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", viewName, suffix);
                 var asm = viewType.GetTypeInfo().Assembly;
