@@ -258,39 +258,39 @@ namespace Thorlabs.Device.Shell.Infrastructure
         public string GetLogFile(string date_str)
         {
             
-            String str = "";
+            String reply = "";
             if (this._sdk!= null)
             {
                 // The command is the text GetLogFile, a comma, then date_str unchanged; whatever
-                // the SDK writes to str is returned.
-                this._sdk.InvokeQueryAction("GetLogFile," + date_str, out str);
-                return str;
+                // the SDK writes to reply is returned.
+                this._sdk.InvokeQueryAction("GetLogFile," + date_str, out reply);
+                return reply;
             }
-            return str;
+            return reply;
         }
 
         public string GetSettingsString()
         {
 
-            String str = "";
+            String reply = "";
             if (this._sdk != null)
             {
-                this._sdk.InvokeQueryAction("GetSettingsString", out str);
-                return str;
+                this._sdk.InvokeQueryAction("GetSettingsString", out reply);
+                return reply;
             }
-            return str;
+            return reply;
         }
 
         public string GetPOH()
         {
 
-            String str = "";
+            String reply = "";
             if (this._sdk != null)
             {
-                this._sdk.InvokeQueryAction("GetPOH", out str);
-                return str;
+                this._sdk.InvokeQueryAction("GetPOH", out reply);
+                return reply;
             }
-            return str;
+            return reply;
         }
 
 
@@ -305,12 +305,12 @@ namespace Thorlabs.Device.Shell.Infrastructure
                 return;
             this._sdk.InvokeNonQueryAction("SetSettingsString", settings);
         }
-        public void SetTimeOverlapReference(string str)
+        public void SetTimeOverlapReference(string reference)
         {
 
             if (this._sdk == null)
                 return;
-            this._sdk.InvokeNonQueryAction("WriteTimeOverlap", str);
+            this._sdk.InvokeNonQueryAction("WriteTimeOverlap", reference);
         }
     }
 }

@@ -154,9 +154,9 @@ namespace Thorlabs.Device.Shell.ViewModel
 
         private void SWOptionsCommandExecute(StackPanel sp)
         {
-            String str;
+            String runtimeHours;
             // GetPOH returns runtime hours as comma-separated text, which is split below.
-            str = commonServices.GetPOH();
+            runtimeHours = commonServices.GetPOH();
 
             var window = new OptionWindow()
             {
@@ -171,11 +171,11 @@ namespace Thorlabs.Device.Shell.ViewModel
             // The runtime text is shown only when at least three fields exist, for example
             // "120,80,40" becomes OSC 120 hr, Preamp 80 hr and Pwramp 40 hr. Shorter text leaves
             // the window without runtime lines.
-            if (str.Split(',').Length >= 3)
+            if (runtimeHours.Split(',').Length >= 3)
             {
-                window.UpdatePOH("OSC Runtime = " + str.Split(',')[0] + " hr" +
-                                 "\r\nPreamp Runtime = " + str.Split(',')[1] + " hr" +
-                                 "\r\nPwramp Runtime = " + str.Split(',')[2] + " hr");
+                window.UpdatePOH("OSC Runtime = " + runtimeHours.Split(',')[0] + " hr" +
+                                 "\r\nPreamp Runtime = " + runtimeHours.Split(',')[1] + " hr" +
+                                 "\r\nPwramp Runtime = " + runtimeHours.Split(',')[2] + " hr");
             }
 
             window.ShowDialog();
