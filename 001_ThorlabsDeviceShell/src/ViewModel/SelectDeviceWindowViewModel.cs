@@ -23,7 +23,7 @@ namespace Thorlabs.Device.Shell.ViewModel
         public ICommand ConfirmCommand { get; set; }
 
         private ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail> deviceDetailList;
-        private ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail> tempDeviceDetailList;
+        private ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail> baselineDeviceDetailList;
 
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Thorlabs.Device.Shell.ViewModel
                 item.PropertyChanged += DeviceDetailPropertyChanged;
             // This baseline comes from a second call and is not cloned. Confirm pairs items by
             // index, so both calls must return the same units in the same order.
-            tempDeviceDetailList = new ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail>(commonServices.GetAllDevicesDetailList());
+            baselineDeviceDetailList = new ObservableCollection<Thorlabs.Device.Shared.Common.DeviceDetail>(commonServices.GetAllDevicesDetailList());
             // The field was assigned directly, bypassing SetProperty, so the binding is notified
             // here.
             OnPropertyChanged("DeviceDetailList");
@@ -98,7 +98,7 @@ namespace Thorlabs.Device.Shell.ViewModel
             {
                 // Example: a unit checked in the dialog but not in the baseline is connected; the
                 // reverse is disconnected.
-                if (deviceDetailList[index].IsConnected != tempDeviceDetailList[index].IsConnected)
+                if (deviceDetailList[index].IsConnected != baselineDeviceDetailList[index].IsConnected)
                 {
                     if (deviceDetailList[index].IsConnected)
                         commonServices.ConnectDevice(deviceDetailList[index].SerialNumber);
@@ -106,12 +106,12 @@ namespace Thorlabs.Device.Shell.ViewModel
                         commonServices.DisconnectDevice(deviceDetailList[index].SerialNumber);
                 }
 
-                if (deviceDetailList[index].FriendlyName != tempDeviceDetailList[index].FriendlyName)
+                if (deviceDetailList[index].FriendlyName != baselineDeviceDetailList[index].FriendlyName)
                 {
                     commonServices.UpdateFriendlyName(deviceDetailList[index].SerialNumber, deviceDetailList[index].FriendlyName);
                     // The baseline name is updated so that a second Confirm does not send the same
                     // rename again.
-                    tempDeviceDetailList[index].FriendlyName = deviceDetailList[index].FriendlyName;
+                    baselineDeviceDetailList[index].FriendlyName = deviceDetailList[index].FriendlyName;
                 }
             }
         }
