@@ -14,7 +14,7 @@ namespace Thorlabs.Device.Tests
             var manager = LocalizationManager.GetInstance();
             var service = PluginLocalizationService.GetInstance();
             manager.AddListener(service); // as PluginExtension.Init does
-            var keys = Enum.GetValues(typeof(PluginLocalziationKey)).Cast<PluginLocalziationKey>().ToList();
+            var keys = Enum.GetValues(typeof(PluginLocalizationKey)).Cast<PluginLocalizationKey>().ToList();
             int changes = 0;
             service.PropertyChanged += (s, e) => changes++;
             try
@@ -24,8 +24,8 @@ namespace Thorlabs.Device.Tests
                 manager.SetLanguage("Chinese");
                 var chinese = keys.ToDictionary(k => k, k => service.GetLocalizationString(k));
 
-                Assert.Equal("Profile saved.", english[PluginLocalziationKey.SaveProfileSucceeded]);
-                Assert.Equal("配置文件已保存。", chinese[PluginLocalziationKey.SaveProfileSucceeded]);
+                Assert.Equal("Profile saved.", english[PluginLocalizationKey.SaveProfileSucceeded]);
+                Assert.Equal("配置文件已保存。", chinese[PluginLocalizationKey.SaveProfileSucceeded]);
                 foreach (var key in keys)
                 {
                     // A missing text would come back as the key's name.

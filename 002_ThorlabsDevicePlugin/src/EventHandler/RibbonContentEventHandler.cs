@@ -36,13 +36,13 @@ namespace Thorlabs.Device.Plugin.EventHandler
             int status = SaveProfile(profile);
             if (status == 0)
             {
-                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileSucceeded));
+                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalizationKey.SaveProfileSucceeded));
             }
             else if(status == 1)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileFailed));
+                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalizationKey.SaveProfileFailed));
                 });
             }
             else
@@ -91,13 +91,13 @@ namespace Thorlabs.Device.Plugin.EventHandler
             int status = LoadProfile(out profile);
             if (status == 0)
             {
-                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalziationKey.LoadProfileSucceeded));
+                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalizationKey.LoadProfileSucceeded));
             }
             else if (status == 1)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalziationKey.LoadProfileFailed));
+                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalizationKey.LoadProfileFailed));
                 });
             }
             else

@@ -2,14 +2,14 @@ using Thorlabs.Device.Shared.Localization;
 
 namespace Thorlabs.Device.Plugin.Localization
 {
-    public class LocalString : LocalizationExtensionTemplate<PluginLocalziationKey>
+    public class LocalString : LocalizationExtensionTemplate<PluginLocalizationKey>
     {
         public LocalString() : base(PluginLocalizationService.GetInstance())
         {
 
         }
 
-        public LocalString(PluginLocalziationKey kind) : base(PluginLocalizationService.GetInstance())
+        public LocalString(PluginLocalizationKey kind) : base(PluginLocalizationService.GetInstance())
         {
             Kind = kind;
         }

@@ -2,7 +2,7 @@ using Thorlabs.Device.Shared.Localization;
 
 namespace Thorlabs.Device.Plugin.Localization
 {
-    public class PluginLocalizationService : LocalizationServiceTemplate<PluginLocalziationKey>
+    public class PluginLocalizationService : LocalizationServiceTemplate<PluginLocalizationKey>
     {
         private static PluginLocalizationService instance;
 
@@ -22,7 +22,7 @@ namespace Thorlabs.Device.Plugin.Localization
         }
     }
 
-    public class PluginLocalizationShell : LocalizationClassTemplate<PluginLocalziationKey>
+    public class PluginLocalizationShell : LocalizationClassTemplate<PluginLocalizationKey>
     {
         public static void ResiterService(ILocalizationService service)
         {

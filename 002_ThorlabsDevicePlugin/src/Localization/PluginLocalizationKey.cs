@@ -1,6 +1,6 @@
 namespace Thorlabs.Device.Plugin.Localization
 {
-    public enum PluginLocalziationKey
+    public enum PluginLocalizationKey
     {
         SaveProfileSucceeded,
         SaveProfileFailed,
