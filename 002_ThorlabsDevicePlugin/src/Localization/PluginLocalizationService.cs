@@ -13,7 +13,7 @@ namespace Thorlabs.Device.Plugin.Localization
         static PluginLocalizationService()
         {
             instance = new PluginLocalizationService();
-            PluginLocalizationShell.ResiterService(instance);
+            PluginLocalizationShell.RegisterService(instance);
         }
 
         public static PluginLocalizationService GetInstance()
@@ -24,7 +24,7 @@ namespace Thorlabs.Device.Plugin.Localization
 
     public class PluginLocalizationShell : LocalizationClassTemplate<PluginLocalizationKey>
     {
-        public static void ResiterService(ILocalizationService service)
+        public static void RegisterService(ILocalizationService service)
         {
             serviceInstance = service;
         }
