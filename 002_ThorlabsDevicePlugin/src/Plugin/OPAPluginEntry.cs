@@ -23,7 +23,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             return new OPADevicePlugin(false, dataService);
         }
 
-        public DevicePlugin CreatePluginStandlone()
+        public DevicePlugin CreatePluginStandalone()
         {
             return new OPADevicePlugin(true, dataService);
         }
@@ -70,7 +70,7 @@ namespace Thorlabs.Device.Plugin.Plugin
                             Manufactory = service[3],
                             Port = service[4],
                             FWVersion = service[5].Split('\n')[0],
-                            CreatePlugin = CreatePluginStandlone
+                            CreatePlugin = CreatePluginStandalone
                         });
                     }
                 }

@@ -25,7 +25,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             return new X2DevicePlugin(false,dataService);
         }
 
-        public DevicePlugin CreatePluginStandlone()
+        public DevicePlugin CreatePluginStandalone()
         {
             return new X2DevicePlugin(true, dataService);
         }
@@ -68,7 +68,7 @@ namespace Thorlabs.Device.Plugin.Plugin
                             Manufactory = values[3],
                             Port = values[4],
                             FWVersion = values[5].Split('\n')[0],
-                            CreatePlugin = CreatePluginStandlone
+                            CreatePlugin = CreatePluginStandalone
                         });
                     }
                 }
