@@ -94,7 +94,7 @@ namespace Thorlabs.Device.Tests
             Assert.Equal(new[] { 1, 2, 4, 8 }, settings.RepRateTable.RepRateDivisors);
             Assert.Equal(new[] { "40.00", "20.00", "10.00", "5.00" }, settings.RepRateTable.RepRates);
             Assert.Equal(new[] { 10f, 8.5f, 7f, 5.5f }, settings.RepRateTable.PowerDiodeCurrents);
-            Assert.Equal(new[] { 100, 200, 300, 400 }, settings.RepRateTable.DisperionOffsets);
+            Assert.Equal(new[] { 100, 200, 300, 400 }, settings.RepRateTable.DispersionOffsets);
         }
 
         [Fact]
@@ -111,7 +111,7 @@ namespace Thorlabs.Device.Tests
             Assert.Equal(new[] { 4, 8 }, settings.OPARepRateTable.RepRateDivisors);
             Assert.Equal(new[] { "10.00", "5.00" }, settings.OPARepRateTable.RepRates);
             Assert.Equal(new[] { 7f, 5.5f }, settings.OPARepRateTable.PowerDiodeCurrents);
-            Assert.Equal(new[] { 300, 400 }, settings.OPARepRateTable.DisperionOffsets);
+            Assert.Equal(new[] { 300, 400 }, settings.OPARepRateTable.DispersionOffsets);
             Assert.Equal(new[] { 1, 2, 4, 8 }, settings.BaseRepRateTable.RepRateDivisors);
         }
 

@@ -437,7 +437,7 @@ namespace Thorlabs.Device.Plugin.Model
                 if (int.TryParse(tempStr, out val_int))
                 {
                     DivIndex.SetDiscrete(settings.RepRateTable.RepRateDivisors.IndexOf(val_int));
-                    cmprBasePosition = settings.RepRateTable.DisperionOffsets[DivIndex.Val];
+                    cmprBasePosition = settings.RepRateTable.DispersionOffsets[DivIndex.Val];
                     RecommendedCurrentString.SetDiscrete("Recommended " + settings.RepRateTable.PowerDiodeCurrents[DivIndex.Val].ToString("F2") + " A");
                 }
             }
@@ -580,8 +580,8 @@ namespace Thorlabs.Device.Plugin.Model
                 settings.LoadFromString(res);
                 RepRateStrings = new ObservableCollection<string>(settings.RepRateTable.RepRates);
                 DivIndex.SetDiscrete(settings.RepRateTable.RepRateDivisors.IndexOf(settings._DDGDiv.Value));
-                cmprBasePosition = settings.RepRateTable.DisperionOffsets[DivIndex.Val];
-                CmprCnt.SetDiscrete(settings.RepRateTable.DisperionOffsets[DivIndex.Val] - cmprBasePosition);
+                cmprBasePosition = settings.RepRateTable.DispersionOffsets[DivIndex.Val];
+                CmprCnt.SetDiscrete(settings.RepRateTable.DispersionOffsets[DivIndex.Val] - cmprBasePosition);
             }
             catch (Exception ex)
             {
@@ -609,7 +609,7 @@ namespace Thorlabs.Device.Plugin.Model
                     if (success)
                     {
                         DivIndex.SetDiscrete(settings.RepRateTable.RepRateDivisors.IndexOf(int_val));
-                        cmprBasePosition = settings.RepRateTable.DisperionOffsets[DivIndex.Val];
+                        cmprBasePosition = settings.RepRateTable.DispersionOffsets[DivIndex.Val];
                         RepRateString.SetDiscrete(settings.RepRateTable.RepRates[DivIndex.Val] + " MHz");
                         RecommendedCurrentString.SetDiscrete("Recommended " + settings.RepRateTable.PowerDiodeCurrents[DivIndex.Val].ToString("F2") + " A");
                     }

@@ -23,7 +23,7 @@ namespace Thorlabs.Device.Plugin.Model
     {
         public List<float> PowerDiodeCurrents = new List<float>();
         public List<int> RepRateDivisors = new List<int>();
-        public List<int> DisperionOffsets = new List<int>();
+        public List<int> DispersionOffsets = new List<int>();
         public List<string> RepRates = new List<string>();
         public void LoadTable(
             Dictionary<string, string> kvps, LaserSetting<float> pfreq, float
@@ -53,12 +53,12 @@ namespace Thorlabs.Device.Plugin.Model
             catch { }
 
 
-            DisperionOffsets.Clear();
+            DispersionOffsets.Clear();
             try
             {
                 foreach (string str in kvps["DISPERSION_OFFSETS"].Split('`'))
                 {
-                    DisperionOffsets.Add(int.Parse(str));
+                    DispersionOffsets.Add(int.Parse(str));
                 }
             }
             catch { }
@@ -85,7 +85,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             RepRateDivisors.RemoveRange(0, first_index);
             PowerDiodeCurrents.RemoveRange(0, first_index);
-            DisperionOffsets.RemoveRange(0, first_index);
+            DispersionOffsets.RemoveRange(0, first_index);
             RepRates.RemoveRange(0, first_index);
 
         }
