@@ -17,7 +17,7 @@ namespace Thorlabs.Device.Plugin.Model
         public LaserSetting<float> _OPAMaxRepRate = new LaserSetting<float>("OPA_MAX_REPRATE");
 
         public LaserSetting<float> _PiezoXMax = new LaserSetting<float>("PIEZO_X_MAX");
-        public LaserSetting<float> _PiezoMin = new LaserSetting<float>("PIEZO_X_MIN");
+        public LaserSetting<float> _PiezoXMin = new LaserSetting<float>("PIEZO_X_MIN");
         public LaserSetting<float> _PiezoYMax = new LaserSetting<float>("PIEZO_Y_MAX");
         public LaserSetting<float> _PiezoYMin = new LaserSetting<float>("PIEZO_Y_MIN");
         public LaserSetting<float> _PiezoXSetpoint = new LaserSetting<float>("PIEZO_X_SETPOINT");
@@ -40,7 +40,7 @@ namespace Thorlabs.Device.Plugin.Model
             this.FSettings.Add(_OPAPowerScale);
             this.FSettings.Add(_OPAMaxRepRate);
             this.FSettings.Add(_PiezoXMax);
-            this.FSettings.Add(_PiezoMin);
+            this.FSettings.Add(_PiezoXMin);
             this.FSettings.Add(_PiezoYMax);
             this.FSettings.Add(_PiezoYMin);
             this.FSettings.Add(_PiezoXSetpoint);
