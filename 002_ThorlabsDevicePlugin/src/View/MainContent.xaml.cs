@@ -14,9 +14,9 @@ namespace Thorlabs.Device.Plugin.View
             InitializeComponent();
 
             // Set default value for Reference spectrum (combo box) if not yet set in Prism Command.
-            if (RefSepcComboBox.SelectedItem == null)
+            if (RefSpecComboBox.SelectedItem == null)
             {
-                RefSepcComboBox.SelectedItem = "None";
+                RefSpecComboBox.SelectedItem = "None";
             }
 
         }
