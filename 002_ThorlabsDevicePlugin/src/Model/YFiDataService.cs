@@ -568,7 +568,7 @@ namespace Thorlabs.Device.Plugin.Model
 
     public class YFiHPDeviceCommandProvider
     {
-        public static int TempDeviceList(byte[] b, int var)
+        public static int TempDeviceList(byte[] b, int length)
         {
             string temp_list = "SN123456,v123456&p123456&TempDevice&Thorlabs&COM1&COM,";
             temp_list += "SN654321,v654321&p654321&TempDevice&Thorlabs&COM2&COM,";
@@ -590,7 +590,7 @@ namespace Thorlabs.Device.Plugin.Model
             return 2;
         } //TempDeviceList
           //list
-        public static int YFiHPDeviceList(byte[] b, int var)
+        public static int YFiHPDeviceList(byte[] b, int length)
         {
             byte[] incy = new byte[512];
             int success = 0;

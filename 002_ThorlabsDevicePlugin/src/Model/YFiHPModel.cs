@@ -527,35 +527,35 @@ namespace Thorlabs.Device.Plugin.Model
             bool success = false;
             double xvalue = 0.0;
             double yvalue = 0.0;
-            List<string> tokenized = new List<string>();
-            List<string> tokenized1 = new List<string>(res.Split(','));
+            List<string> xy = new List<string>();
+            List<string> tokenized = new List<string>(res.Split(','));
             List<DataPoint> spec = new List<DataPoint>();
 
             CheckRC(res);
 
-            if (!tokenized1[1].Contains("RC:0"))
+            if (!tokenized[1].Contains("RC:0"))
             {
                 return;
             }
 
-            foreach (string str2 in tokenized1)
+            foreach (string token in tokenized)
             {
-                if (!tokenized1[1].Contains("RC:0"))
+                if (!tokenized[1].Contains("RC:0"))
                 {
                     return;
                 }
 
-                tokenized = new List<string>(str2.Split(':'));
+                xy = new List<string>(token.Split(':'));
 
-                if (tokenized.Count != 2) //Invalid data.  The above lines may be technically redundant
+                if (xy.Count != 2) //Invalid data.  The above lines may be technically redundant
                 {
                     continue;
                 }
 
-                success = double.TryParse(tokenized[0], NumberStyles.Float, CultureInfo.InvariantCulture, out xvalue);
+                success = double.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out xvalue);
                 if (success)
                 {
-                    success &= double.TryParse(tokenized[1], NumberStyles.Float, CultureInfo.InvariantCulture, out yvalue);
+                    success &= double.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out yvalue);
                 }
 
                 if (success)

@@ -39,16 +39,16 @@ namespace Thorlabs.Device.Plugin.Plugin
         public DeviceInfo[] GetAvailableDevices()
         {
             List<DeviceInfo> availableDevices = new List<DeviceInfo>();
-            var xmlResult = "";
+            var listResult = "";
             int result = 0;
 
             dataService = new YFiDataService();
 
-            result = dataService.List(ref xmlResult);
+            result = dataService.List(ref listResult);
 
             if(result > 0)
             {
-                var subArray = xmlResult.TrimEnd('\0').Split(',');
+                var subArray = listResult.TrimEnd('\0').Split(',');
                 var resultLists = subArray.Where(entry => !entry.StartsWith("\0", StringComparison.Ordinal)).ToList();
 
                 if (resultLists.Count > 1)
@@ -57,8 +57,8 @@ namespace Thorlabs.Device.Plugin.Plugin
                     {
                         var currentProductString = resultLists[i + 1];
 
-                        var service = currentProductString.Split('&');
-                        if (!service[2].Contains("FSLOPAX1"))
+                        var fields = currentProductString.Split('&');
+                        if (!fields[2].Contains("FSLOPAX1"))
                         {
                             continue;
                         }
@@ -66,10 +66,10 @@ namespace Thorlabs.Device.Plugin.Plugin
                         availableDevices.Add(new DeviceInfo
                         {
                             SerialNumber = resultLists[i],
-                            Product = service[2],
-                            Manufactory = service[3],
-                            Port = service[4],
-                            FWVersion = service[5].Split('\n')[0],
+                            Product = fields[2],
+                            Manufactory = fields[3],
+                            Port = fields[4],
+                            FWVersion = fields[5].Split('\n')[0],
                             CreatePlugin = CreatePluginStandalone
                         });
                     }

@@ -56,8 +56,8 @@ namespace Thorlabs.Device.Plugin.Plugin
                 {
                     for (var i = 0; i < filteredResult.Count - 1; i += 2)
                     {
-                        var str = filteredResult[i + 1];
-                        var values = str.Split('&');
+                        var productString = filteredResult[i + 1];
+                        var values = productString.Split('&');
 
                         if (!values[2].Contains("FSL1030X2")) continue;
 

@@ -191,10 +191,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // create refspec dir if not exits
             if (!Directory.Exists(REF_SPEC_DIR))
                Directory.CreateDirectory(REF_SPEC_DIR);
-            var fwds = Directory.EnumerateFiles(REF_SPEC_DIR).ToList();
-            fwds.RemoveAll(x => !x.Contains(".rfspc"));
-            fwds.Add("None");
-            return fwds;
+            var refSpecPaths = Directory.EnumerateFiles(REF_SPEC_DIR).ToList();
+            refSpecPaths.RemoveAll(x => !x.Contains(".rfspc"));
+            refSpecPaths.Add("None");
+            return refSpecPaths;
          }
       }
 

@@ -159,12 +159,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     Directory.CreateDirectory(REF_SPEC_DIR);
                 }
 
-                List<string> sortedList = Directory.EnumerateFiles(REF_SPEC_DIR).ToList();
+                List<string> refSpecPaths = Directory.EnumerateFiles(REF_SPEC_DIR).ToList();
 
                 //only show these files
-                sortedList.RemoveAll(x => !x.Contains(".rfspc"));
-                sortedList.Add("None");
-                return sortedList;
+                refSpecPaths.RemoveAll(x => !x.Contains(".rfspc"));
+                refSpecPaths.Add("None");
+                return refSpecPaths;
             }
         }
 
@@ -506,9 +506,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
         private void SaveRefSpectrumCommandExecute()
         {
-            TextEntryDialog x;
-            x = new TextEntryDialog("Entery reference spectrum filename", StoreSpectrum, YFiHPModelDevice.OscSpectrumData);
-            x.Show();
+            TextEntryDialog dialog;
+            dialog = new TextEntryDialog("Entery reference spectrum filename", StoreSpectrum, YFiHPModelDevice.OscSpectrumData);
+            dialog.Show();
         }
 
         private void SaveSpectrumSelection(string fname)
