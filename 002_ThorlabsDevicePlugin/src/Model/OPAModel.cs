@@ -168,16 +168,14 @@ namespace Thorlabs.Device.Plugin.Model
         {
             if (!res.Contains("RC:"))
                 return;
-            int last;
             int start = res.IndexOf("RC:") + 3;
             int lastComma = res.IndexOf(',', res.IndexOf("RC:"));
             if (lastComma < 0)
             {
                 lastComma = res.IndexOf('\n', res.IndexOf("RC:"));
             }
-            last = lastComma;
 
-            string rcString = res.Substring(start, last - start);
+            string rcString = res.Substring(start, lastComma - start);
             if (int.TryParse(rcString, out int rc))
             {
                 if (rc == 0)
@@ -207,7 +205,6 @@ namespace Thorlabs.Device.Plugin.Model
 
         private void ProcessChangeState(string res)
         {
-            List<string> return_values = res.Split(',').ToList();
             CheckRC(res);
             PreampState.Validate();
             PowerampState.Validate();
@@ -273,7 +270,7 @@ namespace Thorlabs.Device.Plugin.Model
                     }
                     else
                     {
-                        settings.RepRateTable = ((OPASettings)settings).BaseRepRateTable;
+                        settings.RepRateTable = settings.BaseRepRateTable;
                         RepRateStrings = new ObservableCollection<string>(settings.RepRateTable.RepRates);
                         OPAMode.SetDiscrete(false);
                     }

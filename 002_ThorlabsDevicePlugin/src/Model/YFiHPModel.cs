@@ -312,7 +312,6 @@ namespace Thorlabs.Device.Plugin.Model
 
         protected void ProcessLogFile(string res)
         {
-            SaveFileDialog sfd = new SaveFileDialog();
             List<string> tokenized = new List<string>(res.Split(','));
 
             CheckRC(res);
@@ -570,8 +569,6 @@ namespace Thorlabs.Device.Plugin.Model
 
         protected virtual void ProcessQuerySettings(string res)
         {
-            List<string> tokenized = new List<string>(res.Split(','));
-
             CheckRC(res);
 
             dataService.SettingsString = res;

@@ -50,8 +50,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             if (len > 0)
             {
                 var resArr = result.TrimEnd('\0').Split(',');
-                var resArr2 = resArr.Where(results => !results.StartsWith("\0", StringComparison.Ordinal));
-                var filteredResult = resArr2.ToList();
+                var filteredResult = resArr.Where(results => !results.StartsWith("\0", StringComparison.Ordinal)).ToList();
                 if (filteredResult.Count > 1)
                 {
                     for (var i = 0; i < filteredResult.Count - 1; i += 2)

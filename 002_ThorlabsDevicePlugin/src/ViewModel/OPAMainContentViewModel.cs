@@ -449,7 +449,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
       public void StoreSpectrum(string fname, System.Collections.Generic.List<DataPoint> xy)
       {
          var data = "";
-         var spectra = new System.Collections.Generic.List<string>();
          if (!Directory.Exists(REF_SPEC_DIR))
             Directory.CreateDirectory(REF_SPEC_DIR);
          using (FileStream fs = File.Create("C:\\Ytterbia_reference_spectra\\" + fname + ".rfspc"))

@@ -119,8 +119,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             set
             {
                 int t;
-                bool result = int.TryParse(value, out t);
-                if (result == true)
+                if (int.TryParse(value, out t))
                 {
                     if (t >= XMin + 10)
                     {
@@ -139,8 +138,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             set
             {
                 int t;
-                bool result = int.TryParse(value, out t);
-                if (result == true)
+                if (int.TryParse(value, out t))
                 {
                     if (t <= (XMax - 10))
                     {
