@@ -444,14 +444,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
       {
             if (!Directory.Exists(REF_SPEC_DIR))
             Directory.CreateDirectory(REF_SPEC_DIR);
-         File.WriteAllText("C:\\Ytterbia_reference_spectra\\user_profile.txt", fname);
+         File.WriteAllText(REF_SPEC_DIR + "\\user_profile.txt", fname);
       }
       public void StoreSpectrum(string fname, System.Collections.Generic.List<DataPoint> xy)
       {
          var data = "";
          if (!Directory.Exists(REF_SPEC_DIR))
             Directory.CreateDirectory(REF_SPEC_DIR);
-         using (FileStream fs = File.Create("C:\\Ytterbia_reference_spectra\\" + fname + ".rfspc"))
+         using (FileStream fs = File.Create(REF_SPEC_DIR + "\\" + fname + ".rfspc"))
          {
             foreach (var point in xy)
             {

@@ -287,9 +287,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
 				Directory.CreateDirectory(REF_SPEC_DIR);
 			}
 
-			if (File.Exists(@"C:\Ytterbia_reference_spectra\user_profile.txt"))
+			if (File.Exists(REF_SPEC_DIR + "\\user_profile.txt"))
 			{
-				fname = File.ReadAllText(@"C:\Ytterbia_reference_spectra\user_profile.txt");
+				fname = File.ReadAllText(REF_SPEC_DIR + "\\user_profile.txt");
 				if(File.Exists(fname) && fname.Contains(".rfspc"))
 				{
 					RefSpecSelection = fname;
@@ -516,7 +516,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 Directory.CreateDirectory(REF_SPEC_DIR);
             }
 
-            File.WriteAllText(@"C:\Ytterbia_reference_spectra\user_profile.txt", fname);
+            File.WriteAllText(REF_SPEC_DIR + "\\user_profile.txt", fname);
         }
 
         public void StoreSpectrum(string fname, List<OxyPlot.DataPoint> xy)
@@ -528,7 +528,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 Directory.CreateDirectory(REF_SPEC_DIR);
             }
 
-            using (FileStream fs = File.Create(@"C:\Ytterbia_reference_spectra\" + fname + ".rfspc"))
+            using (FileStream fs = File.Create(REF_SPEC_DIR + "\\" + fname + ".rfspc"))
             {
                 foreach (var point in xy)
                 {
