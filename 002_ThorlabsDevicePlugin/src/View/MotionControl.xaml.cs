@@ -12,147 +12,147 @@ namespace Thorlabs.Device.Plugin.View
     public partial class MotionControl : Window
     {
         private bool ControlsInitialized = false;
-        private Model.OPAModel Parent = null;
+        private Model.OPAModel DeviceModel = null;
 
-        public MotionControl(Model.OPAModel parent)
+        public MotionControl(Model.OPAModel deviceModel)
         {
             var args = new RoutedEventArgs();
 
             InitializeComponent();
 
-            Parent = parent;
+            DeviceModel = deviceModel;
 
             PointingRefreshButton_Click(this, args);
             BypassRefreshButton_Click(this, args);
             TimeOverlapRefreshButton_Click(this, args);
 
-            TimeOverlapNumeric.Value = Parent.TimeOverlapPosition;
+            TimeOverlapNumeric.Value = DeviceModel.TimeOverlapPosition;
 
-            PointingXNumeric.Value = Parent.PiezoXPosition;
-            PointingYNumeric.Value = Parent.PiezoYPosition;
+            PointingXNumeric.Value = DeviceModel.PiezoXPosition;
+            PointingYNumeric.Value = DeviceModel.PiezoYPosition;
 
-            BypassNumeric.Value = Parent.BypassMotorPosition;
+            BypassNumeric.Value = DeviceModel.BypassMotorPosition;
 
             ControlsInitialized = true;
         }
 
         private void OnTimeOverlapChanged(object sender, RadRangeBaseValueChangedEventArgs e)
         {
-            if((Parent == null) || (ControlsInitialized == false))
+            if((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
             
-            Parent.SetTimeOverlap(e.NewValue.GetValueOrDefault());
+            DeviceModel.SetTimeOverlap(e.NewValue.GetValueOrDefault());
         }
 
         private void PointingXNumeric_ValueChanged(object sender, RadRangeBaseValueChangedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
-            Parent.SetPointingXY(e.NewValue.GetValueOrDefault(),PointingYNumeric.Value.GetValueOrDefault());
+            DeviceModel.SetPointingXY(e.NewValue.GetValueOrDefault(),PointingYNumeric.Value.GetValueOrDefault());
         }
 
         private void PointingYNumeric_ValueChanged(object sender, RadRangeBaseValueChangedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
-            Parent.SetPointingXY(PointingXNumeric.Value.GetValueOrDefault(), e.NewValue.GetValueOrDefault());
+            DeviceModel.SetPointingXY(PointingXNumeric.Value.GetValueOrDefault(), e.NewValue.GetValueOrDefault());
         }
 
         private void BypassNumeric_ValueChanged(object sender, RadRangeBaseValueChangedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
-            Parent.SetBypassMotorBlocking(e.NewValue.GetValueOrDefault());
+            DeviceModel.SetBypassMotorBlocking(e.NewValue.GetValueOrDefault());
         }
 
         private void PointingSaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
-            Parent.SavePointingXY(PointingXNumeric.Value.GetValueOrDefault(), PointingYNumeric.Value.GetValueOrDefault());
+            DeviceModel.SavePointingXY(PointingXNumeric.Value.GetValueOrDefault(), PointingYNumeric.Value.GetValueOrDefault());
         }
 
         private void BypassSaveOPAButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
-            Parent.SaveOPABypassPosition(BypassNumeric.Value.GetValueOrDefault());
+            DeviceModel.SaveOPABypassPosition(BypassNumeric.Value.GetValueOrDefault());
         }
 
         private void BypassSaveHPButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
-            Parent.SaveHPBypassPosition(BypassNumeric.Value.GetValueOrDefault());
+            DeviceModel.SaveHPBypassPosition(BypassNumeric.Value.GetValueOrDefault());
         }
 
         private void TimeOverlapRefreshButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
             Dispatcher.Invoke(new Action(() =>
             {
-                TimeOverlapNumeric.Value = Parent.TimeOverlapPosition;
+                TimeOverlapNumeric.Value = DeviceModel.TimeOverlapPosition;
             }));
         }
 
         private void PointingRefreshButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
             Dispatcher.Invoke(new Action(() =>
             {
-                PointingXNumeric.Value = Parent.PiezoXPosition;
-                PointingYNumeric.Value = Parent.PiezoYPosition;
+                PointingXNumeric.Value = DeviceModel.PiezoXPosition;
+                PointingYNumeric.Value = DeviceModel.PiezoYPosition;
             }));
         }
 
         private void BypassRefreshButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
             Dispatcher.Invoke(new Action(() =>
             {
-                BypassNumeric.Value = Parent.BypassMotorPosition;
+                BypassNumeric.Value = DeviceModel.BypassMotorPosition;
             }));
         }
 
         private void TimeOverlapWriteReferenceButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Parent == null) || (ControlsInitialized == false))
+            if ((DeviceModel == null) || (ControlsInitialized == false))
             {
                 return;
             }
 
-            Parent.TimeOverlapWriteReference();
+            DeviceModel.TimeOverlapWriteReference();
         }
     }
 }
